@@ -1,0 +1,23 @@
+namespace Belrilor.Vci4.Bal.Lin
+{
+    internal partial class LinControl : LinSocket, ILinControl
+    {
+        private void Destroy() { Cleanup(); }
+        /// <summary>
+        /// Own cleanup first, then the base socket in finally, so the base is freed even when
+        /// Cleanup fails.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                try { Destroy(); }
+                finally { base.Dispose(true); }
+            }
+            else
+                base.Dispose(false);
+        }
+
+        private unsafe global::ILinControl* m_pLinCtl;
+    }
+}

@@ -1,0 +1,209 @@
+using System;
+using System.Runtime;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using Microsoft.Win32.SafeHandles;
+using Belrilor.Vci4;
+using Belrilor.Vci4.Bal;
+using Belrilor.Vci4.Bal.Can;
+
+namespace Belrilor.Vci4.Bal.Can
+{
+    public sealed partial class CanCyclicTXMsg: ICanCyclicTXMsg, IDisposable
+    {
+                /// <summary>
+                /// Owning scheduler; null means disposed, and Start and Stop then throw.
+                /// </summary>
+                internal CanScheduler m_pCanShd;
+        internal mgdCANCYCLICTXMSG m_CanMsg;
+        internal ushort m_wHandle;
+        internal CanCyclicTXStatus m_eStatus;
+        /// <summary>
+        /// Set when a setting that the scheduler stored at registration changes; Start then
+        /// registers the message again.
+        /// </summary>
+        internal bool m_isDirty;
+
+        public uint TimeStamp
+        {
+            // Always returns 0, and the setter discards its value.
+            get
+            {
+                uint result = default(uint);
+                result = 0;
+                return result;
+            }
+            set
+            {
+            }
+        }
+
+        public uint Identifier
+        {
+            get
+            {
+                uint result = (m_CanMsg.dwMsgId);
+                return result;
+            }
+            // Identifier changes do not mark the message dirty, so a new identifier reaches the
+            // scheduler only together with a timing or increment change.
+            set
+            {
+                m_CanMsg.dwMsgId = value;
+            }
+        }
+
+        public ushort CycleTicks
+        {
+            get
+            {
+                ushort result = (m_CanMsg.wCycleTime);
+                return result;
+            }
+            set
+            {
+                // Or-ing keeps an earlier change marked even when the value is later set back.
+                m_isDirty = (m_isDirty || (m_CanMsg.wCycleTime != value));
+                m_CanMsg.wCycleTime = value;
+            }
+        }
+
+        public CanCyclicTXIncMode AutoIncrementMode
+        {
+            set
+            {
+                // Compared as a byte because the mode is stored as a byte in the native message.
+                m_isDirty = (m_isDirty || (m_CanMsg.bIncrMode != (byte)value));
+                m_CanMsg.bIncrMode = (byte)value;
+            }
+        }
+
+        public byte AutoIncrementIndex
+        {
+            get
+            {
+                byte result = m_CanMsg.bByteIndex;
+                return result;
+            }
+            set
+            {
+                // Index must lie within an 8-byte classic payload, so 0 to 7; 8 or more throws.
+                if (value < 8)
+                {
+                    m_isDirty = (m_isDirty || (m_CanMsg.bByteIndex != (byte)value));
+                    m_CanMsg.bByteIndex = value;
+                }
+                else
+                {
+                    throw new ArgumentOutOfRangeException("index");
+                }
+            }
+        }
+
+        public void Start(ushort repeatCount)
+        {
+
+            if (null != m_pCanShd)
+            {
+                // Removes and adds the message so the scheduler picks up the changed cycle or
+                // increment settings before starting.
+                if (m_isDirty)
+                {
+                    // Remove must come before add so the same message is not registered twice.
+                    m_pCanShd.InternalRemMessage(this);
+                    m_pCanShd.InternalAddMessage(this);
+                    m_isDirty = false;
+                }
+                m_pCanShd.InternalStartMessage(this, repeatCount);
+            }
+            else
+            {
+                throw new System.ObjectDisposedException(GetType().FullName);
+            }
+            GC.KeepAlive(this);
+        }
+
+        public void Stop()
+        {
+
+            if (null != m_pCanShd)
+            {
+                m_pCanShd.InternalStopMessage(this);
+            }
+            else
+            {
+                throw new System.ObjectDisposedException(GetType().FullName);
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Unlike Stop, this does not throw when the scheduler is null, so it can run during
+        /// disposal.
+        /// </summary>
+        public void Reset()
+        {
+
+            if (null != m_pCanShd)
+            {
+                m_pCanShd.InternalRemMessage(this);
+            }
+            // Cleanup always runs, so local state is reset even without a scheduler.
+            Cleanup();
+        }
+
+        internal void SetStat(CanCyclicTXStatus status)
+        {
+            m_eStatus = status;
+        }
+
+        private void DestroyInstance()
+        {
+            Reset();
+        }
+
+        /// <seealso cref="ICanCyclicTXMsg.Clear"/>
+        public void Clear()
+        {
+            Reset();
+        }
+
+        /// <summary>
+        /// Hash depends on Identifier, which is mutable; changing it while the message is in a hash
+        /// set loses the entry.
+        /// </summary>
+        public sealed override int GetHashCode()
+        {
+            int result = (int)Identifier;
+            return result;
+        }
+
+        /// <summary>
+        /// Cleanup sets the initial state after the scheduler link is stored.
+        /// </summary>
+        public CanCyclicTXMsg(CanScheduler pSched)
+        {
+            m_pCanShd = pSched;
+            Cleanup();
+        }
+
+        /// <summary>
+        /// Does nothing when disposing is false; there is no finalizer work.
+        /// </summary>
+        protected void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                DestroyInstance();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+            GC.KeepAlive(this);
+        }
+    }
+}

@@ -1,0 +1,575 @@
+using System;
+using System.Runtime;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using Microsoft.Win32.SafeHandles;
+using Belrilor.Vci4;
+using Belrilor.Vci4.Bal;
+using Belrilor.Vci4.Bal.Can;
+namespace Belrilor.Vci4.Bal.Can
+{
+    public partial class CanSocket2: BalResource, ICanSocket2
+    {
+        /// <summary>
+        /// Native socket interface pointer; it is held here but released through Cleanup, which
+        /// runs only on the disposing path.
+        /// </summary>
+        private unsafe global::ICanSocket2* m_pSocket;
+        /// <summary>
+        /// Cached capability block read by every property below; a null pointer means the object is
+        /// disposed, so each getter checks it first and throws ObjectDisposedException.
+        /// </summary>
+        private unsafe _CANCAPABILITIES2* m_psCanCap;
+        /// <summary>
+        /// Runs only when Dispose is called with disposing true, never from a finalizer path.
+        /// </summary>
+        private void DestroyInstance()
+        {
+            Cleanup();
+        }
+        
+        /// <seealso cref="ICanSocket2.CanClockFrequency"/>
+        public virtual unsafe uint CanClockFrequency
+        {
+            get
+            {
+                // Null means the capability block is gone; reading through it would dereference
+                // freed or empty memory.
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                // Keeps this object reachable until the native field is read, so a finalizer
+                // cannot free the block mid-read.
+                GC.KeepAlive(this);
+                uint result = (uint)(m_psCanCap->m_dwClockFreq);
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.MinimumArbitrationBitrate"/>
+        public virtual unsafe CanBitrate2 MinimumArbitrationBitrate
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                CanBitrate2 res;
+                // Copies the minimum arbitration bitrate out of native memory into a managed
+                // value, so the caller holds no pointer into the capability block.
+                CanBitrate2 bitrate = new CanBitrate2((CanBitrateMode)(m_psCanCap->m_MinArbiBitrate.m_wMode), m_psCanCap->m_MinArbiBitrate.m_dwBPS, m_psCanCap->m_MinArbiBitrate.m_wTSEG1, m_psCanCap->m_MinArbiBitrate.m_wTSEG2, m_psCanCap->m_MinArbiBitrate.m_wSJW, m_psCanCap->m_MinArbiBitrate.m_wSAM);
+                // Placed after the copy so the object stays alive while the native fields are
+                // read.
+                GC.KeepAlive(this);
+                res = bitrate;
+                return res;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.MaximumArbitrationBitrate"/>
+        public virtual unsafe CanBitrate2 MaximumArbitrationBitrate
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                CanBitrate2 res;
+                // Same field-by-field copy as the minimum, taken from the maximum arbitration
+                // entry.
+                CanBitrate2 bitrate = new CanBitrate2((CanBitrateMode)(m_psCanCap->m_MaxArbiBitrate.m_wMode), m_psCanCap->m_MaxArbiBitrate.m_dwBPS, m_psCanCap->m_MaxArbiBitrate.m_wTSEG1, m_psCanCap->m_MaxArbiBitrate.m_wTSEG2, m_psCanCap->m_MaxArbiBitrate.m_wSJW, m_psCanCap->m_MaxArbiBitrate.m_wSAM);
+                GC.KeepAlive(this);
+                res = bitrate;
+                return res;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.MinimumFastDataBitrate"/>
+        public virtual unsafe CanBitrate2 MinimumFastDataBitrate
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                CanBitrate2 res;
+                // Fast-data limits use the same layout as the arbitration limits, so the
+                // constructor arguments follow the same order.
+                CanBitrate2 bitrate = new CanBitrate2((CanBitrateMode)(m_psCanCap->m_MinDataBitrate.m_wMode), m_psCanCap->m_MinDataBitrate.m_dwBPS, m_psCanCap->m_MinDataBitrate.m_wTSEG1, m_psCanCap->m_MinDataBitrate.m_wTSEG2, m_psCanCap->m_MinDataBitrate.m_wSJW, m_psCanCap->m_MinDataBitrate.m_wSAM);
+                GC.KeepAlive(this);
+                res = bitrate;
+                return res;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.MaximumFastDataBitrate"/>
+        public virtual unsafe CanBitrate2 MaximumFastDataBitrate
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                CanBitrate2 res;
+                // Values are copied as the driver reports them and are not checked against the
+                // minimum.
+                CanBitrate2 bitrate = new CanBitrate2((CanBitrateMode)(m_psCanCap->m_MaxDataBitrate.m_wMode), m_psCanCap->m_MaxDataBitrate.m_dwBPS, m_psCanCap->m_MaxDataBitrate.m_wTSEG1, m_psCanCap->m_MaxDataBitrate.m_wTSEG2, m_psCanCap->m_MaxDataBitrate.m_wSJW, m_psCanCap->m_MaxDataBitrate.m_wSAM);
+                GC.KeepAlive(this);
+                res = bitrate;
+                return res;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.TimeStampCounterClockFrequency"/>
+        public virtual unsafe uint TimeStampCounterClockFrequency
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                // Raw frequency from the driver; dividing by TimeStampCounterDivisor gives the
+                // counter rate, for example 80000000 / 80 = 1000000 ticks per second.
+                uint result = (uint)(m_psCanCap->m_dwTSClockFreq);
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.TimeStampCounterDivisor"/>
+        public virtual unsafe uint TimeStampCounterDivisor
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                uint result = (uint)(m_psCanCap->m_dwTSDivisor);
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.CyclicMessageTimerClockFrequency"/>
+        public virtual unsafe uint CyclicMessageTimerClockFrequency
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                // Together with CyclicMessageTimerDivisor this sets the tick length used by
+                // CycleTicks on cyclic messages.
+                uint result = (uint)(m_psCanCap->m_dwCycTMRClockFreq);
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.CyclicMessageTimerDivisor"/>
+        public virtual unsafe uint CyclicMessageTimerDivisor
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                uint result = (uint)(m_psCanCap->m_dwCycTMRDivisor);
+                return result;
+            }
+        }
+        
+        /// <seealso cref="ICanSocket2.MaxCyclicMessageTicks"/>
+        public virtual unsafe uint MaxCyclicMessageTicks
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                // Upper bound for a cyclic message period in timer ticks as the controller reports
+                // it.
+                uint result = (uint)(m_psCanCap->m_dwMaxCyclicMsgTicks);
+                return result;
+            }
+        }
+        
+        /// <seealso cref="ICanSocket2.DelayedTXTimerClockFrequency"/>
+        public virtual unsafe uint DelayedTXTimerClockFrequency
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                uint result = (uint)(m_psCanCap->m_dwDlyTXTMRClockFreq);
+                return result;
+            }
+        }
+        
+        /// <seealso cref="ICanSocket2.DelayedTXTimerDivisor"/>
+        public virtual unsafe uint DelayedTXTimerDivisor
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                uint result = (uint)(m_psCanCap->m_dwDlyTXTMRDivisor);
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.MaxDelayedTXTicks"/>
+        public virtual unsafe uint MaxDelayedTXTicks
+        {
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                uint result = (uint)(m_psCanCap->m_dwMaxDlyTXTicks);
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsStdOrExtFrames"/>
+        public virtual unsafe bool SupportsStdOrExtFrames
+        {
+            // Marshals the bool as one byte so native callers see 0 or 1 rather than a four-byte
+            // value.
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                // Any set bit of the flag gives true; the ternary and the comparison with zero
+                // reduce the mask to a plain bool.
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.StdOrExtFrames))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsStdAndExtFrames"/>
+        public virtual unsafe bool SupportsStdAndExtFrames
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                // Distinct from SupportsStdOrExtFrames: this flag reports both frame formats at
+                // once, the other either one.
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.StdAndExtFrames))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsRemoteFrames"/>
+        public virtual unsafe bool SupportsRemoteFrames
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.RemoteFrames))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsErrorFrames"/>
+        public virtual unsafe bool SupportsErrorFrames
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ErrorFrames))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsBusLoadComputation"/>
+        public virtual unsafe bool SupportsBusLoadComputation
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                // Each feature getter tests one CanFeatures bit in the same m_dwFeatures word, so
+                // adding a feature needs only a new mask.
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.BusLoad))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsExactMessageFilter"/>
+        public virtual unsafe bool SupportsExactMessageFilter
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ExactMsgFilter))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsListenOnlyMode"/>
+        public virtual unsafe bool SupportsListenOnlyMode
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ListenOnly))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsCyclicMessageScheduler"/>
+        public virtual unsafe bool SupportsCyclicMessageScheduler
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.CyclicMessages))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsErrorFrameGeneration"/>
+        public virtual unsafe bool SupportsErrorFrameGeneration
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ErrCreation))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsDelayedTransmission"/>
+        public virtual unsafe bool SupportsDelayedTransmission
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.DelayedTxMessages))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsSingleShotMessages"/>
+        public virtual unsafe bool SupportsSingleShotMessages
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.SingleShotMessages))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsHighPriorityMessages"/>
+        public virtual unsafe bool SupportsHighPriorityMessages
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.HighPriorityMessages))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+       
+        /// <seealso cref="ICanSocket2.SupportsAutoBaudrateDetection"/>
+        public virtual unsafe bool SupportsAutoBaudrateDetection
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.AutoBaudrate))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsExtendedDataLength"/>
+        public virtual unsafe bool SupportsExtendedDataLength
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ExtendedDataLength))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsFastDataRate"/>
+        public virtual unsafe bool SupportsFastDataRate
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.FastDataRate))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsIsoCanFdFrames"/>
+        public virtual unsafe bool SupportsIsoCanFdFrames
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.IsoFDFrames))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <seealso cref="ICanSocket2.SupportsNonIsoCanFdFrames"/>
+        public virtual unsafe bool SupportsNonIsoCanFdFrames
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.NonIsoFDFrames))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+        
+        /// <seealso cref="ICanSocket2.Supports64BitTimeStamps"/>
+        public virtual unsafe bool Supports64BitTimeStamps
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (null == m_psCanCap)
+                {
+                    throw new System.ObjectDisposedException(GetType().FullName);
+                }
+                GC.KeepAlive(this);
+                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.Extended64BitTimeStamp))) ? 1 : 0) != 0;
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// Managed disposal frees the native resources first; the finally block makes sure base
+        /// disposal runs even if Cleanup throws.
+        /// </summary>
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                try
+                {
+                    DestroyInstance();
+                }
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+            else
+            {
+                // The finalizer path skips Cleanup and leaves release to the base class.
+                base.Dispose(false);
+            }
+        }
+    }
+}
