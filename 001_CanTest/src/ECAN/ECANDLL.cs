@@ -28,7 +28,7 @@ namespace ECAN
         [DllImport("ECANVCI.dll")]
         public static extern ECANStatus Transmit(UInt32 DeviceType, UInt32 DeviceInd, UInt32 CANInd, CAN_OBJ[] Send, UInt16 length);
         [DllImport("ECANVCI.dll")]
-        public static extern int Receive(UInt32 DeviceType, UInt32 DeviceInd, UInt32 CANInd, out CAN_OBJ[] Receive, UInt32 length, UInt32 WaitTime);
+        public static extern int Receive(UInt32 DeviceType, UInt32 DeviceInd, UInt32 CANInd, [Out] CAN_OBJ[] Receive, UInt32 length, UInt32 WaitTime);
         [DllImport("ECANVCI.dll")]
         public static extern ECANStatus ReadErrInfo(UInt32 DeviceType, UInt32 DeviceInd, UInt32 CANInd, out CAN_ERR_INFO ReadErrInfo);
         [DllImport("ECANVCI.dll")]

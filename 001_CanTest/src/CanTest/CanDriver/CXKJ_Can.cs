@@ -7,6 +7,12 @@ namespace CanTest.CanDriver
 	public class CXKJ_Can
 	{
 		#region
+		// 设备类型
+		public enum VCI_DeviceType : uint
+		{
+			VCI_USBCAN1 = 3,
+			VCI_USBCAN2A = 4,
+		}
 		// CAN配置
 		[StructLayout(LayoutKind.Sequential)]
 		public struct VCI_INIT_CONFIG

@@ -820,7 +820,8 @@ namespace CanTest.CanDriver
                     {
                         if (ECAN.ECANDLL.InitCAN(this.Default_GC_Can_Device, (uint)CanDevIndex, this.CanChannel, ref GcCanInitConfig) == ECAN.ECANStatus.STATUS_OK)
                         {
-                            errorReport = true;
+                            // Like the other families, the channel is started once it is initialised.
+                            errorReport = ECAN.ECANDLL.StartCAN(this.Default_GC_Can_Device, (uint)CanDevIndex, this.CanChannel) == ECAN.ECANStatus.STATUS_OK;
                         }
                         else
                         {

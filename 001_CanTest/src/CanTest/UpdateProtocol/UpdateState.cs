@@ -29,4 +29,17 @@ namespace CanTest.UpdateProtocol
 		finish,
 		end
 	}
+	/// <summary>
+	/// CAN升级协议
+	/// </summary>
+	public enum CanUpdateProtocol
+	{
+		/// <summary>
+		/// A1 and A2 are the indexes of their handshake replies in CanUpdateMain's detection.
+		/// </summary>
+		None = -1,
+		A1 = 0,
+		A2 = 1,
+		A3 = 2
+	}
 }

@@ -36,7 +36,7 @@ namespace CanTest.CanDriver.BelrilorBase
 
             try
             {
-                pDevMgr = VciServer.Instance().DeviceManager;   // 1.获取VCI设备管理器
+                pDevMgr = VciServerImpl.Instance().DeviceManager;   // 1.获取VCI设备管理器
                 pDevList = pDevMgr.GetDeviceList();             // 2.获取VCI设备列表
                 pEnum = pDevList.GetEnumerator();               // 3.获取VCI设备列表中的设备枚举
                 // The return value of MoveNext is ignored, so only the first listed device is
