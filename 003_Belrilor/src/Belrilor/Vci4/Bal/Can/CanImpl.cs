@@ -376,7 +376,7 @@ namespace Belrilor.Vci4.Bal.Can
         }
 
         /// <summary>
-        /// Stops the controller and sets its operating mode and bit rate; filters open to all.
+        /// Sets the operating mode and the bit rate of the stopped controller.
         /// </summary>
         public virtual unsafe void InitLine(CanOperatingModes operatingMode, CanBitrate bitrate)
         {
