@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Belrilor.Vci4;
 using Belrilor.Vci4.Bal;
@@ -84,6 +86,30 @@ namespace CanTest.Tests
             Assert.Equal(new byte[] { 0x02, 0x10, 0x03 }, new[] { frame[0], frame[1], frame[2] });
             Assert.False(reader.ReadMessage(out _));
             control.ResetLine();
+        }
+
+        [Fact]
+        public void A_device_with_no_serial_in_its_reserved_bytes_reports_its_hardware_guid()
+        {
+            // The device description as the runtime hands it over, all zero but the stand-in's
+            // object ID, so the reserved bytes carry no serial.
+            Assembly wrapper = typeof(VciServerImpl).Assembly;
+            Type infoPointer = wrapper.GetType("_VCIDEVICEINFO").MakePointerType();
+            IntPtr info = Marshal.AllocHGlobal(512);
+            try
+            {
+                Marshal.Copy(new byte[512], 0, info, 512);
+                Marshal.WriteInt64(info, 1);
+                ConstructorInfo open = wrapper.GetType("Belrilor.Vci4.VciDevice")
+                    .GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { infoPointer }, null);
+                using IVciDevice device = (IVciDevice)open.Invoke(new object[] { info });
+
+                Assert.Equal(Guid.Empty, device.UniqueHardwareId);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(info);
+            }
         }
 
         [Fact]

@@ -208,9 +208,9 @@ namespace Belrilor.Vci4
                             break;
                         }
                     }
-                    // A length of one byte, or any non-printable byte, makes the ID come from the
-                    // native GUID field instead.
-                    if ((0 == i) || (printableString))
+                    // No bytes, a length of one byte, or any non-printable byte, makes the ID come
+                    // from the native GUID field instead.
+                    if ((0 >= i) || (printableString))
                     {
                         Guid aDevIdGuid;
 
