@@ -88,7 +88,7 @@ namespace Belrilor.Vci4
 		{
 			// Uses the same packing as Equals, so equal objects get equal hash codes. Example:
 			// 0x0103 gives 259.
-			int nHashCode = (int)((ushort)m_BusType << 8) | (int)m_CtrlType;
+			int nHashCode = (int)((ushort)m_BusType << 8) | (ushort)m_CtrlType;
 			return nHashCode;
 		}
 

@@ -52,7 +52,12 @@ namespace Belrilor.Vci4.Bal.Can
                 t = m_CanMsg.dwMsgId;
                 return t;
             }
-            set { m_CanMsg.dwMsgId = value; }
+            set
+            {
+                bool tmp1 = m_CanMsg.dwMsgId != value;
+                m_isDirty |= tmp1;
+                m_CanMsg.dwMsgId = value;
+            }
         }
         /// <summary>
         /// Only a real change marks the message dirty, so setting the same value again does not

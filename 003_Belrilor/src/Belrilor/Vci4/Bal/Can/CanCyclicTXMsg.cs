@@ -46,10 +46,9 @@ namespace Belrilor.Vci4.Bal.Can
                 uint result = (m_CanMsg.dwMsgId);
                 return result;
             }
-            // Identifier changes do not mark the message dirty, so a new identifier reaches the
-            // scheduler only together with a timing or increment change.
             set
             {
+                m_isDirty = (m_isDirty || (m_CanMsg.dwMsgId != value));
                 m_CanMsg.dwMsgId = value;
             }
         }

@@ -46,10 +46,9 @@ namespace Belrilor.Vci4.Bal.Can
                 uint result = (m_CanMsg.dwMsgId);
                 return result;
             }
-            // Identifier changes do not mark the message dirty, so they alone do not cause
-            // registration again.
             set
             {
+                m_isDirty = (m_isDirty || (m_CanMsg.dwMsgId != value));
                 m_CanMsg.dwMsgId = value;
             }
         }
