@@ -388,6 +388,9 @@ namespace CanTest
 					dataModels.StatusMsg = (string)this.FindResource("MsgPathError");
 					return;
 				}
+				// Reset before any update thread starts, so progress starts from zero for a new
+				// attempt and the thread's first value is not overwritten.
+				dataModels.UpdatePercentageValue = 0;
 				if (dataModels.CurrentDeviceType == "Serial_Port")
 				{
 					// The check is a substring test, so any path that contains ".hex" anywhere
@@ -484,9 +487,6 @@ namespace CanTest
 						dataModels.StatusMsg = (string)this.FindResource("MsgFileFormatError");
 					}
 				}
-				// Runs after every branch that did not return, so progress starts from zero for a
-				// new attempt.
-				dataModels.UpdatePercentageValue = 0;
 			}
 		}
 

@@ -104,13 +104,16 @@ namespace CanTest
             {
                 try
                 {
-                    // FileMode.Create overwrites an existing file.
-                    FileStream fs = File.Open(saveFileDialog.FileName, FileMode.Create, FileAccess.Write);
-                    StreamWriter sw = new StreamWriter(fs);
-                    sw.WriteLine(text);
-                    sw.Flush();
-                    sw.Close();
-                    fs.Close();
+                    // FileMode.Create overwrites an existing file. The file is closed even when
+                    // the write fails.
+                    using (FileStream fs = File.Open(saveFileDialog.FileName, FileMode.Create, FileAccess.Write))
+                    {
+                        StreamWriter sw = new StreamWriter(fs);
+                        sw.WriteLine(text);
+                        sw.Flush();
+                        sw.Close();
+                        fs.Close();
+                    }
                     MessageBox.Show("保存成功！");
                 }
                 catch

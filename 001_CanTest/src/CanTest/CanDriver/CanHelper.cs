@@ -375,9 +375,8 @@ namespace CanTest.CanDriver
                 }
                 else if (CanDeviceType.BELRILOR == this.DeviceType)
                 {
-                    // For BELRILOR, errorReport stays false even after FinalizeApp, so this branch
-                    // always reports failure.
                     this.canBelrilor.FinalizeApp();
+                    errorReport = true;
                 }
                 else if (CanDeviceType.PCAN == this.DeviceType)
                 {
@@ -507,6 +506,12 @@ namespace CanTest.CanDriver
                             }
                         }
                     }
+                    // A device whose channel did not start is closed again, so that it is not left
+                    // open while DeviceType is reset to NONE.
+                    if (!errorReport)
+                    {
+                        USBCan.VCI_CloseDevice(this.Default_USB_Can_Device, this.CanDevIndex);
+                    }
                 }
                 else if (CanDeviceType.CXKJ_CAN == this.DeviceType)
                 {
@@ -566,6 +571,10 @@ namespace CanTest.CanDriver
                             }
                         }
                     }
+                    if (!errorReport)
+                    {
+                        CXKJ_Can.VCI_CloseDevice(this.Default_USB_Can_Device, this.CanDevIndex);
+                    }
                 }
                 else if (CanDeviceType.LK_BLUE == this.DeviceType)
                 {
@@ -596,6 +605,11 @@ namespace CanTest.CanDriver
                         {
                             errorReport = true;
                         }
+                        else
+                        {
+                            // The handle is closed before a later open overwrites it.
+                            Laike.Can.CanCmd.CanCmd.CAN_DeviceClose(this.Default_LK_Can_Handle);
+                        }
                     }
                 }
                 else if (CanDeviceType.BELRILOR == this.DeviceType)
@@ -606,12 +620,13 @@ namespace CanTest.CanDriver
 
                     if (canBelrilor.SelectDevice() == true)
                     {
-                        // Any baud not listed here leaves belrilorCANBaudrate at its previous value,
-                        // so the last BELRILOR rate set is reused.
                         switch (canConfig.CanBaud)
                         {
                             case CanBaudRateType.CAN50K:
                                 belrilorCANBaudrate = Belrilor.Vci4.Bal.Can.CanBitrate.Cia50KBit;
+                                break;
+                            case CanBaudRateType.CAN100K:
+                                belrilorCANBaudrate = Belrilor.Vci4.Bal.Can.CanBitrate.Cia100KBit;
                                 break;
                             case CanBaudRateType.CAN125K:
                                 belrilorCANBaudrate = Belrilor.Vci4.Bal.Can.CanBitrate.Cia125KBit;
@@ -741,9 +756,9 @@ namespace CanTest.CanDriver
                         }
                         else
                         {
-                            // If the channel init fails on USBCAN_2E_U, the device is reopened as
-                            // USBCAN2 and the channel init is retried. The first handle is
-                            // overwritten without being closed.
+                            // If the channel init fails on USBCAN_2E_U, the first handle is closed,
+                            // the device is reopened as USBCAN2 and the channel init is retried.
+                            ZLGAPI.ZLGCAN.ZCAN_CloseDevice(ZlgDevHandle);
                             this.Default_ZLG_Can_Device = ZLGAPI.ZLGCAN.ZCAN_USBCAN2;
                             ZlgDevHandle = ZLGAPI.ZLGCAN.ZCAN_OpenDevice(this.Default_ZLG_Can_Device, (uint)CanDevIndex, Convert.ToUInt32(0));
                             if (ZlgDevHandle != IntPtr.Zero)
@@ -823,10 +838,10 @@ namespace CanTest.CanDriver
                             // Like the other families, the channel is started once it is initialised.
                             errorReport = ECAN.ECANDLL.StartCAN(this.Default_GC_Can_Device, (uint)CanDevIndex, this.CanChannel) == ECAN.ECANStatus.STATUS_OK;
                         }
-                        else
+                        if (!errorReport)
                         {
-                            // If InitCAN fails, the device is closed again so that it is not left
-                            // open while DeviceType is reset to NONE.
+                            // If InitCAN or StartCAN fails, the device is closed again so that it is
+                            // not left open while DeviceType is reset to NONE.
                             ECAN.ECANDLL.CloseDevice(this.Default_GC_Can_Device, (uint)CanDevIndex);
                         }
                     }
@@ -914,8 +929,8 @@ namespace CanTest.CanDriver
         {
             bool status = false;
 
-            // This returns false even though the filter has been disabled.
             this.SoftFilter.IsEnable = false;
+            status = true;
 
             return status;
         }
@@ -986,7 +1001,11 @@ namespace CanTest.CanDriver
         {
             try
             {
-                this.CanMsgFrameRxBuffer.Clear();
+                // Under the receive loop's lock, so the clear cannot meet a push.
+                lock (lockThis)
+                {
+                    this.CanMsgFrameRxBuffer.Clear();
+                }
                 // Each vendor's own receive queue is cleared as well as the software ring. For
                 // PCAN, this is done with a full Reset of the channel.
                 if (CanDeviceType.USB_CAN == this.DeviceType)
@@ -1035,7 +1054,10 @@ namespace CanTest.CanDriver
                 // CanDeviceClearRecBuffer already clears the ring. The second clear drops any
                 // frames the receive thread pushed in the meantime.
                 this.CanDeviceClearRecBuffer();
-                this.CanMsgFrameRxBuffer.Clear();
+                lock (lockThis)
+                {
+                    this.CanMsgFrameRxBuffer.Clear();
+                }
             }
             catch
             {

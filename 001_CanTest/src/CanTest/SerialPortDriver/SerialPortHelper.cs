@@ -34,14 +34,18 @@ namespace CanTest.SerialPortDriver
                 sPort.BaudRate = baudRate;
                 sPort.Parity = parity;
 
-                // Reopening closes the port first and drops buffered bytes. Each successful call
-                // starts another receive thread.
+                // Reopening closes the port and stops the earlier receive thread first, and drops
+                // buffered bytes. Each successful call starts one receive thread.
                 if (sPort.IsOpen)
                 {
                     sPort.Close();
                 }
+                if (serialRecThread != null && serialRecThread.IsAlive)
+                {
+                    serialRecThread.Abort();
+                }
 
-                DataBuffer.Clear();
+                SerialClearRecBuffer();
                 sPort.Open();
                 result = sPort.IsOpen;
                 PortName = portName;
@@ -68,7 +72,8 @@ namespace CanTest.SerialPortDriver
                 {
                     serialRecThread.Abort();
                 }
-                DataBuffer.Clear();
+                SerialClearRecBuffer();
+                result = true;
             }
             catch { }
             return result;

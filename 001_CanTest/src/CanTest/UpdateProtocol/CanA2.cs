@@ -397,9 +397,9 @@ namespace CanTest.UpdateProtocol
                 // unit reported in the handshake.
                 if (McuType != GetMcuTypeFromBinData(Data))
                 {
-                    MainWindow.dataModels.StatusMsg = (string)Application.Current.FindResource("MsgFileFormatError");
-
                     UpdateError();
+                    // Set after UpdateError, so the reason is not replaced by the generic error.
+                    MainWindow.dataModels.StatusMsg = (string)Application.Current.FindResource("MsgFileFormatError");
                 }
                 else
                 {

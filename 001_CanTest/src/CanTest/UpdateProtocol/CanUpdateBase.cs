@@ -165,6 +165,9 @@ namespace CanTest.UpdateProtocol
                                 else
                                 {
                                     resData = null;
+                                    // The frame is consumed too, so the next wait does not meet it
+                                    // again.
+                                    MainWindow.canHelper.CanMsgFrameRxBuffer.PopFront();
                                     return state;
                                 }
                             }
@@ -185,7 +188,10 @@ namespace CanTest.UpdateProtocol
                         baseTime.Stop();
                         // On success all later frames are dropped as well, so the next wait starts
                         // from an empty buffer.
-                        MainWindow.canHelper.CanMsgFrameRxBuffer.Clear();
+                        lock (CanHelper.lockThis)
+                        {
+                            MainWindow.canHelper.CanMsgFrameRxBuffer.Clear();
+                        }
                         state = true;
                         return state;
                     }
@@ -263,7 +269,10 @@ namespace CanTest.UpdateProtocol
                             if (tempDataLen == canUpdateCMDs[msgNum].Data.Length)
                             {
                                 baseTime.Stop();
-                                MainWindow.canHelper.CanMsgFrameRxBuffer.Clear();
+                                lock (CanHelper.lockThis)
+                                {
+                                    MainWindow.canHelper.CanMsgFrameRxBuffer.Clear();
+                                }
                                 state = msgNum;
                                 return state;
                             }

@@ -38,7 +38,10 @@ namespace CanTest.UpdateProtocol
                 {
                     // Each round drops stale frames, pauses 10 ms, sends both handshakes and waits
                     // 45 ms. Rounds repeat until a protocol answers or the device disconnects.
-                    MainWindow.canHelper.CanMsgFrameRxBuffer.Clear();
+                    lock (CanHelper.lockThis)
+                    {
+                        MainWindow.canHelper.CanMsgFrameRxBuffer.Clear();
+                    }
                     Thread.Sleep(10);
                     MainWindow.canHelper.CanSendData(canA1.HandshakeCMD.CanId, canA1.HandshakeCMD.IsExtend, canA1.HandshakeCMD.Data);
                     MainWindow.canHelper.CanSendData(canA2.HandshakeCMD.CanId, canA2.HandshakeCMD.IsExtend, canA2.HandshakeCMD.Data);
@@ -64,9 +67,10 @@ namespace CanTest.UpdateProtocol
                 }
                 catch
                 {
-                    // The error is reported, but the loop keeps retrying while the device stays
-                    // connected.
+                    // The error is reported and detection ends with None, so no later reply can
+                    // start an update.
                     UpdateError();
+                    return CanUpdateProtocol.None;
                 }
             }
 

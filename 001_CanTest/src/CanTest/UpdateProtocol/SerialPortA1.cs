@@ -1,3 +1,4 @@
+using System;
 using CanTest.CanDriver;
 using System.Diagnostics;
 using CanTest.MyHelperClass;
@@ -58,10 +59,9 @@ namespace CanTest.UpdateProtocol
                     }
                     else
                     {
-                        // A mismatch restarts at 0 without testing the current byte against
-                        // res[0]. For res A5 01 and input A5 A5 01, the streaming check misses,
-                        // and only the hex search below finds it, after the full timeout.
-                        tempDataLen = 0;
+                        // A mismatching byte may itself start the reply: for res A5 01 and input
+                        // A5 A5 01, the second A5 is taken as the first byte of res.
+                        tempDataLen = (MainWindow.spHelper.DataBuffer.Front() == res[0]) ? 1 : 0;
                     }
 
                     //记录所有数据，以便后续处理
@@ -81,7 +81,13 @@ namespace CanTest.UpdateProtocol
             if ((state == false) && (resFond != null))
             {
                 string resStr = StaticMethods.Hex2NoSpaceString(res);
-                if (resFond.Contains(resStr))
+                // Only a match at an even offset lines up with whole bytes.
+                int found = resFond.IndexOf(resStr, StringComparison.Ordinal);
+                while (found % 2 == 1)
+                {
+                    found = resFond.IndexOf(resStr, found + 1, StringComparison.Ordinal);
+                }
+                if (found >= 0)
                 {
                     state = true;
                 }

@@ -27,6 +27,7 @@ namespace Belrilor.Vci4.Bal.Can
     public enum CanBitrate : ushort
     {
         Cia50KBit = 0x091C,
+        Cia100KBit = 0x041C,
         Cia125KBit = 0x031C,
         Cia250KBit = 0x011C,
         Cia500KBit = 0x001C,

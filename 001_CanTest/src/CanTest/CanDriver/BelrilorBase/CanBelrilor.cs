@@ -68,9 +68,9 @@ namespace CanTest.CanDriver.BelrilorBase
             bool retStatus = false;
 
             if (mDevice == null) return false;
-            // Calling this again disposes the previous bus access layer before a new one is
-            // opened.
-            if (bal != null) bal.Dispose();
+            // Calling this again releases the previous channel, controller and bus access layer
+            // before new ones are opened.
+            if (bal != null) DisposeSockets();
             try
             {
                 bal = mDevice.OpenBusAccessLayer();
@@ -137,9 +137,9 @@ namespace CanTest.CanDriver.BelrilorBase
             catch (Exception)
             {
                 retStatus = false;
-                // Only bal is released on failure, and the field keeps referring to it. The other
-                // fields keep whatever was opened.
-                DisposeVciObject(bal);
+                // Everything opened so far is released on failure; the fields keep referring to
+                // the disposed objects.
+                DisposeSockets();
             }
             return retStatus;
         }
@@ -265,6 +265,18 @@ namespace CanTest.CanDriver.BelrilorBase
             DisposeVciObject(mCanChn);
             DisposeVciObject(mCanCtl);
             DisposeVciObject(mDevice);
+            DisposeVciObject(bal);
+        }
+
+        // Releases what InitSocket opens, in FinalizeApp's order, with bal last.
+        private void DisposeSockets()
+        {
+            DisposeVciObject(mRxEvent);
+            DisposeVciObject(mReader);
+            DisposeVciObject(mWriter);
+            DisposeVciObject(mCanSched);
+            DisposeVciObject(mCanChn);
+            DisposeVciObject(mCanCtl);
             DisposeVciObject(bal);
         }
 
