@@ -32,7 +32,7 @@ namespace CanTest.CanDriver
 		}
 		// CAN信息帧 
 		[StructLayout(LayoutKind.Sequential)]
-		public struct VCI_CAN_OBJ
+		public unsafe struct VCI_CAN_OBJ
 		{
 			public uint ID;
 			public uint TimeStamp;			// 设备接收到某一帧的时间标识
@@ -42,27 +42,14 @@ namespace CanTest.CanDriver
 			public byte ExternFlag;		// 是否是扩展帧
 			public byte DataLen;
 			/// <summary>
-			/// Struct d is 8 bytes wide because of Size = 8, but only its first byte has a field
-			/// name. The other seven payload bytes exist only in the layout.
+			/// The 8 payload bytes, inline in the frame struct.
 			/// </summary>
-			public d Data;
+			public fixed byte Data[8];
 			/// <summary>
 			/// This is a 3-byte reserved tail that keeps the frame struct the size the native side
 			/// expects.
 			/// </summary>
-			public f Reserved;
-			[StructLayout(LayoutKind.Sequential, Size = 8)]
-			[System.Runtime.CompilerServices.UnsafeValueType()]
-			public struct d
-			{
-				public byte FixedElementField;
-			}
-			[StructLayout(LayoutKind.Sequential, Size = 3)]
-			[System.Runtime.CompilerServices.UnsafeValueType()]
-			public struct f
-			{
-				public byte FixedElementField;
-			}
+			public fixed byte Reserved[3];
 		}
 		[StructLayout(LayoutKind.Sequential)]
 		public struct VCI_BOARD_INFO

@@ -239,11 +239,9 @@ namespace CanTest.CanDriver
             obj.RemoteFlag = (byte)(cmf.IsRemote ? 1 : 0);
             obj.ExternFlag = (byte)(cmf.IsExtend ? 1 : 0);
             obj.DataLen = cmf.dlc;
-            // The 8 data bytes of the native frame lie inline from Data.FixedElementField on.
-            byte* pData = &obj.Data.FixedElementField;
             for (int i = 0; i < cmf.dlc; i++)
             {
-                pData[i] = cmf.data[i];
+                obj.Data[i] = cmf.data[i];
             }
             return obj;
         }
@@ -251,10 +249,9 @@ namespace CanTest.CanDriver
         private static unsafe CanMsgFrame FromVciCanObj(CXKJ_Can.VCI_CAN_OBJ obj)
         {
             byte[] data = new byte[8];
-            byte* pData = &obj.Data.FixedElementField;
             for (int i = 0; i < 8; i++)
             {
-                data[i] = pData[i];
+                data[i] = obj.Data[i];
             }
             return NewFrame(obj.ID, obj.ExternFlag != 0, obj.RemoteFlag != 0, obj.DataLen, data);
         }
