@@ -54,14 +54,13 @@ namespace CanTest
         };
 
         /// <summary>
-        /// Strips spaces, commas and line breaks, then parses each character pair as a byte.
-        /// QS_TIMER is 0x0010, which is 16, so parsing is hexadecimal. An odd last digit is padded
-        /// with a space, and a pair that fails to parse stays 0, so "1A,2" gives {0x1A, 0x00}.
+        /// Strips spaces, commas and line breaks, then parses each character pair as a hexadecimal
+        /// byte. An odd last digit is padded with a space, and a pair that fails to parse stays 0,
+        /// so "1A,2" gives {0x1A, 0x00}.
         /// </summary>
         public static byte[] StringToHex(string input)
         {
             string a = input.Replace(" ", "");
-            a = input.Replace(" ", "");
             a = a.Replace(",", "");
             a = a.Replace("\r", "");
             a = a.Replace("\n", "");
@@ -78,7 +77,7 @@ namespace CanTest
             {
                 try
                 {
-                    array[i] = Convert.ToByte(a.Substring(i * 2, 2), StaticMethods.QS_TIMER);
+                    array[i] = Convert.ToByte(a.Substring(i * 2, 2), 16);
                 }
                 catch
                 {
@@ -168,8 +167,7 @@ namespace CanTest
         public static UInt16 byteToUInt16(byte H, byte L)
         {
             // H is the high byte: (0x12, 0x34) gives 0x1234.
-            var res = H * 256 + L;
-            return (UInt16)res;
+            return (UInt16)(H * 256 + L);
         }
 
         public static float CalTemp(int adcValue)
@@ -189,10 +187,9 @@ namespace CanTest
         /// </summary>
         static int TempIndexCal(int input)
         {
-            var tmppValueCalTab = tempValueTab;
-            for (int i = 0; i < tmppValueCalTab.Length; i++)
+            for (int i = 0; i < tempValueTab.Length; i++)
             {
-                if (tmppValueCalTab[i] < input)
+                if (tempValueTab[i] < input)
                 {
                     return i - 1;
                 }
