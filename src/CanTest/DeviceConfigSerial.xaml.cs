@@ -17,7 +17,7 @@ namespace CanTest
             this.DataContext = MainWindow.dataModels;
             // Index 3 in the baud-rate list. Every new page instance resets it, overriding an
             // earlier choice.
-            MainWindow.dataModels.CurrentSerialBaudRateIndex = (uint)3;//default value
+            MainWindow.dataModels.CurrentSerialBaudRateIndex = 3;//default value
         }
 
         /// <summary>

@@ -74,10 +74,10 @@ namespace CanTest.CanDriver
             this.Default_USB_Can_Device = (uint)USBCan.VCI_DeviceType.VCI_USBCAN2A;
             this.Default_LK_Can_Device = (uint)Laike.Can.CanCmd.VCI_DeviceType.DEV_CAN_MINI;
             this.Default_LK_Can_Handle = 0;
-            this.pcanChannel = (Peak.Can.Basic.PcanChannel)Peak.Can.Basic.PcanChannel.Usb01;
+            this.pcanChannel = Peak.Can.Basic.PcanChannel.Usb01;
             this.pCANBaudrate = Peak.Can.Basic.Bitrate.Pcan500;        // PCAN－CAN（波特率）
-            this.Default_ZLG_Can_Device = (uint)ZLGAPI.ZLGCAN.ZCAN_USBCAN2;
-            this.Default_GC_Can_Device = (uint)ECAN.ECANDLL.GC_USBCAN2;
+            this.Default_ZLG_Can_Device = ZLGAPI.ZLGCAN.ZCAN_USBCAN2;
+            this.Default_GC_Can_Device = ECAN.ECANDLL.GC_USBCAN2;
             this.IsDeviceConnected = false;
             this.IsDeviceBusy = false;
             this.IsCloseDevice = false;
@@ -210,7 +210,7 @@ namespace CanTest.CanDriver
                     // Whichever succeeds stays in Default_USB_Can_Device, and later reset, clear
                     // and close calls rely on that value.
                     this.Default_USB_Can_Device = (uint)USBCan.VCI_DeviceType.VCI_USBCAN2A;   // USBCAN－CAN（设备--生成---查询）
-                    if (1 == USBCan.VCI_OpenDevice(Default_USB_Can_Device, (uint)devIndex, Convert.ToUInt32(0)))
+                    if (1 == USBCan.VCI_OpenDevice(Default_USB_Can_Device, devIndex, Convert.ToUInt32(0)))
                     {
                         CanDevIndex = devIndex;
                         errorReport = true;
@@ -218,7 +218,7 @@ namespace CanTest.CanDriver
                     else
                     {
                         this.Default_USB_Can_Device = (uint)USBCan.VCI_DeviceType.VCI_USBCAN1;   // USBCAN－CAN（设备--生成---查询）
-                        if (1 == USBCan.VCI_OpenDevice(Default_USB_Can_Device, (uint)devIndex, Convert.ToUInt32(0)))  //打开设备   
+                        if (1 == USBCan.VCI_OpenDevice(Default_USB_Can_Device, devIndex, Convert.ToUInt32(0)))  //打开设备   
                         {
                             CanDevIndex = devIndex;
                             errorReport = true;
@@ -228,7 +228,7 @@ namespace CanTest.CanDriver
                 else if (CanDeviceType.CXKJ_CAN == this.DeviceType)
                 {
                     this.Default_USB_Can_Device = (uint)CXKJ_Can.VCI_DeviceType.VCI_USBCAN2A;   // CXKJ－CAN（设备--生成---查询）
-                    if (1 == CXKJ_Can.VCI_OpenDevice(Default_USB_Can_Device, (uint)devIndex, Convert.ToUInt32(0)))
+                    if (1 == CXKJ_Can.VCI_OpenDevice(Default_USB_Can_Device, devIndex, Convert.ToUInt32(0)))
                     {
                         CanDevIndex = devIndex;
                         errorReport = true;
@@ -236,7 +236,7 @@ namespace CanTest.CanDriver
                     else
                     {
                         this.Default_USB_Can_Device = (uint)CXKJ_Can.VCI_DeviceType.VCI_USBCAN1;   // CXKJ－CAN（设备--生成---查询）
-                        if (1 == CXKJ_Can.VCI_OpenDevice(Default_USB_Can_Device, (uint)devIndex, Convert.ToUInt32(0)))
+                        if (1 == CXKJ_Can.VCI_OpenDevice(Default_USB_Can_Device, devIndex, Convert.ToUInt32(0)))
                         {
                             CanDevIndex = devIndex;
                             errorReport = true;
@@ -249,7 +249,7 @@ namespace CanTest.CanDriver
                     char strError = '0';
                     // A handle of 0 means the open failed. Any non-zero value is kept as the
                     // handle for all later LK calls on this device.
-                    this.Default_LK_Can_Handle = Laike.Can.CanCmd.CanCmd.CAN_DeviceOpen(Default_LK_Can_Device, (uint)devIndex, ref strError);
+                    this.Default_LK_Can_Handle = Laike.Can.CanCmd.CanCmd.CAN_DeviceOpen(Default_LK_Can_Device, devIndex, ref strError);
                     if (this.Default_LK_Can_Handle != 0)  //值为0：打开设备失败；值为1：设备初始化成功
                     {
                         CanDevIndex = devIndex;
@@ -273,7 +273,7 @@ namespace CanTest.CanDriver
                     // Try USBCAN_2E_U first and fall back to USBCAN2. The device handle is static,
                     // so it is shared by every CanHelper instance.
                     this.Default_ZLG_Can_Device = ZLGAPI.ZLGCAN.ZCAN_USBCAN_2E_U;
-                    ZlgDevHandle = ZLGAPI.ZLGCAN.ZCAN_OpenDevice(this.Default_ZLG_Can_Device, (uint)devIndex, Convert.ToUInt32(0));
+                    ZlgDevHandle = ZLGAPI.ZLGCAN.ZCAN_OpenDevice(this.Default_ZLG_Can_Device, devIndex, Convert.ToUInt32(0));
                     if (ZlgDevHandle != IntPtr.Zero)
                     {
                         CanDevIndex = devIndex;
@@ -282,7 +282,7 @@ namespace CanTest.CanDriver
                     else
                     {
                         this.Default_ZLG_Can_Device = ZLGAPI.ZLGCAN.ZCAN_USBCAN2;
-                        ZlgDevHandle = ZLGAPI.ZLGCAN.ZCAN_OpenDevice(this.Default_ZLG_Can_Device, (uint)devIndex, Convert.ToUInt32(0));
+                        ZlgDevHandle = ZLGAPI.ZLGCAN.ZCAN_OpenDevice(this.Default_ZLG_Can_Device, devIndex, Convert.ToUInt32(0));
                         if (ZlgDevHandle != IntPtr.Zero)
                         {
                             CanDevIndex = devIndex;
@@ -293,7 +293,7 @@ namespace CanTest.CanDriver
                 else if (CanDeviceType.GC_CAN == this.DeviceType)
                 {
                     this.Default_GC_Can_Device = ECAN.ECANDLL.GC_USBCAN2;
-                    if (ECAN.ECANStatus.STATUS_OK == ECAN.ECANDLL.OpenDevice(this.Default_GC_Can_Device, (uint)devIndex, Convert.ToUInt32(0)))
+                    if (ECAN.ECANStatus.STATUS_OK == ECAN.ECANDLL.OpenDevice(this.Default_GC_Can_Device, devIndex, Convert.ToUInt32(0)))
                     {
                         CanDevIndex = devIndex;
                         errorReport = true;
@@ -581,7 +581,7 @@ namespace CanTest.CanDriver
                     // 参考隆科驱动库VC参考文件
                     char strError = '0';
                     // LK uses the stored CanDevIndex, which was just set from devIndex.
-                    this.Default_LK_Can_Handle = Laike.Can.CanCmd.CanCmd.CAN_DeviceOpen(Default_LK_Can_Device, (uint)CanDevIndex, ref strError);
+                    this.Default_LK_Can_Handle = Laike.Can.CanCmd.CanCmd.CAN_DeviceOpen(Default_LK_Can_Device, CanDevIndex, ref strError);
                     if (this.Default_LK_Can_Handle != 0)  //值为0：打开设备失败；值为1：设备初始化成功
                     {
                         byte BtrType = 1;
@@ -745,7 +745,7 @@ namespace CanTest.CanDriver
                             baudrateString = "1000000";
                             break;
                     }
-                    ZlgDevHandle = ZLGAPI.ZLGCAN.ZCAN_OpenDevice(this.Default_ZLG_Can_Device, (uint)CanDevIndex, Convert.ToUInt32(0));
+                    ZlgDevHandle = ZLGAPI.ZLGCAN.ZCAN_OpenDevice(this.Default_ZLG_Can_Device, CanDevIndex, Convert.ToUInt32(0));
                     if (ZlgDevHandle != IntPtr.Zero)
                     {
                         ZlgChnHandle = ZLGAPI.ZLGCAN.Init_chn_USBCAN(ZlgDevHandle, (int)CanChannel, this.ZlgCanInitConfig, baudrateString);
@@ -760,7 +760,7 @@ namespace CanTest.CanDriver
                             // the device is reopened as USBCAN2 and the channel init is retried.
                             ZLGAPI.ZLGCAN.ZCAN_CloseDevice(ZlgDevHandle);
                             this.Default_ZLG_Can_Device = ZLGAPI.ZLGCAN.ZCAN_USBCAN2;
-                            ZlgDevHandle = ZLGAPI.ZLGCAN.ZCAN_OpenDevice(this.Default_ZLG_Can_Device, (uint)CanDevIndex, Convert.ToUInt32(0));
+                            ZlgDevHandle = ZLGAPI.ZLGCAN.ZCAN_OpenDevice(this.Default_ZLG_Can_Device, CanDevIndex, Convert.ToUInt32(0));
                             if (ZlgDevHandle != IntPtr.Zero)
                             {
                                 ZlgChnHandle = ZLGAPI.ZLGCAN.Init_chn_USBCAN(ZlgDevHandle, (int)CanChannel, this.ZlgCanInitConfig, baudrateString);
@@ -775,7 +775,7 @@ namespace CanTest.CanDriver
                     else
                     {
                         this.Default_ZLG_Can_Device = ZLGAPI.ZLGCAN.ZCAN_USBCAN2;
-                        ZlgDevHandle = ZLGAPI.ZLGCAN.ZCAN_OpenDevice(this.Default_ZLG_Can_Device, (uint)CanDevIndex, Convert.ToUInt32(0));
+                        ZlgDevHandle = ZLGAPI.ZLGCAN.ZCAN_OpenDevice(this.Default_ZLG_Can_Device, CanDevIndex, Convert.ToUInt32(0));
                         if (ZlgDevHandle != IntPtr.Zero)
                         {
                             ZlgChnHandle = ZLGAPI.ZLGCAN.Init_chn_USBCAN(ZlgDevHandle, (int)CanChannel, this.ZlgCanInitConfig, baudrateString);
@@ -831,18 +831,18 @@ namespace CanTest.CanDriver
                             this.GcCanInitConfig.Timing1 = 0x1C;
                             break;
                     }
-                    if (ECAN.ECANDLL.OpenDevice(this.Default_GC_Can_Device, (uint)CanDevIndex, Convert.ToUInt32(0)) == ECAN.ECANStatus.STATUS_OK)
+                    if (ECAN.ECANDLL.OpenDevice(this.Default_GC_Can_Device, CanDevIndex, Convert.ToUInt32(0)) == ECAN.ECANStatus.STATUS_OK)
                     {
-                        if (ECAN.ECANDLL.InitCAN(this.Default_GC_Can_Device, (uint)CanDevIndex, this.CanChannel, ref GcCanInitConfig) == ECAN.ECANStatus.STATUS_OK)
+                        if (ECAN.ECANDLL.InitCAN(this.Default_GC_Can_Device, CanDevIndex, this.CanChannel, ref GcCanInitConfig) == ECAN.ECANStatus.STATUS_OK)
                         {
                             // Like the other families, the channel is started once it is initialised.
-                            errorReport = ECAN.ECANDLL.StartCAN(this.Default_GC_Can_Device, (uint)CanDevIndex, this.CanChannel) == ECAN.ECANStatus.STATUS_OK;
+                            errorReport = ECAN.ECANDLL.StartCAN(this.Default_GC_Can_Device, CanDevIndex, this.CanChannel) == ECAN.ECANStatus.STATUS_OK;
                         }
                         if (!errorReport)
                         {
                             // If InitCAN or StartCAN fails, the device is closed again so that it is
                             // not left open while DeviceType is reset to NONE.
-                            ECAN.ECANDLL.CloseDevice(this.Default_GC_Can_Device, (uint)CanDevIndex);
+                            ECAN.ECANDLL.CloseDevice(this.Default_GC_Can_Device, CanDevIndex);
                         }
                     }
                 }

@@ -112,11 +112,11 @@ namespace CanTest.CanDriver.BelrilorBase
                     mReader = mCanChn.GetMessageReader(); // 1.通过通道对象创建消息读取器
                     // A threshold of 1 signals mRxEvent as soon as a single message is in the
                     // receive FIFO.
-                    mReader.Threshold = (UInt16)1;        // 2.设置消息读取器接收数据的阈值初始值
+                    mReader.Threshold = 1;                // 2.设置消息读取器接收数据的阈值初始值
                     mRxEvent = new AutoResetEvent(false); // 3.关联的接收消息事件对象初始化
                     mReader.AssignEvent(mRxEvent);        // 4.将接收消息事件句柄分配给消息读取器
                     mWriter = mCanChn.GetMessageWriter(); // 5.通过通道对象创建消息发送器
-                    mWriter.Threshold = (UInt16)1;        // 6.设置报文发送阈值
+                    mWriter.Threshold = 1;                // 6.设置报文发送阈值
                     // The channel is activated before the controller is opened. Frames reach the
                     // reader only after StartLine below.
                     mCanChn.Activate();                   // 7.通道激活
@@ -205,8 +205,7 @@ namespace CanTest.CanDriver.BelrilorBase
             return mReader.ReadMessages(out msgArray); // 1.批量读取报文
         }
         public bool ReadMsgsViaReadMessage(out ICanMessage canMessage) {
-            bool canIsRxMsg = mReader.ReadMessage(out canMessage);
-            return canIsRxMsg;
+            return mReader.ReadMessage(out canMessage);
         }
         #endregion
         #region ================ 3.辅助代码 ================
