@@ -105,7 +105,7 @@ namespace Belrilor.Vci4
         {
             get
             {
-                if (!(0 != (nint)m_psDevInf))
+                if (null == m_psDevInf)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -120,18 +120,15 @@ namespace Belrilor.Vci4
         {
             get
             {
-                if (!(0 != (nint)m_psDevInf))
+                if (null == m_psDevInf)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
 
                 Guid aRes;
-                Guid aTmp;
 
-                // Builds a managed Guid field by field from the native GUID; unchecked lets sign
-                // changes through without error.
-                aTmp = unchecked(new Guid((UInt32)m_psDevInf->DeviceClass.Data1, (UInt16)m_psDevInf->DeviceClass.Data2, (UInt16)m_psDevInf->DeviceClass.Data3, ((byte)(m_psDevInf->DeviceClass.Data4[0])), ((byte)(m_psDevInf->DeviceClass.Data4[1])), ((byte)(m_psDevInf->DeviceClass.Data4[2])), ((byte)(m_psDevInf->DeviceClass.Data4[3])), ((byte)(m_psDevInf->DeviceClass.Data4[4])), ((byte)(m_psDevInf->DeviceClass.Data4[5])), ((byte)(m_psDevInf->DeviceClass.Data4[6])), ((byte)(m_psDevInf->DeviceClass.Data4[7]))));
-                aRes = aTmp;
+                // Builds a managed Guid field by field from the native GUID.
+                aRes = new Guid(m_psDevInf->DeviceClass.Data1, m_psDevInf->DeviceClass.Data2, m_psDevInf->DeviceClass.Data3, m_psDevInf->DeviceClass.Data4[0], m_psDevInf->DeviceClass.Data4[1], m_psDevInf->DeviceClass.Data4[2], m_psDevInf->DeviceClass.Data4[3], m_psDevInf->DeviceClass.Data4[4], m_psDevInf->DeviceClass.Data4[5], m_psDevInf->DeviceClass.Data4[6], m_psDevInf->DeviceClass.Data4[7]);
                 GC.KeepAlive(this);
 
 
@@ -143,7 +140,7 @@ namespace Belrilor.Vci4
         {
             get
             {
-                if (!(0 != (nint)m_psDevInf))
+                if (null == m_psDevInf)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -160,7 +157,7 @@ namespace Belrilor.Vci4
         {
             get
             {
-                if (!(0 != (nint)m_psDevInf))
+                if (null == m_psDevInf)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -181,9 +178,7 @@ namespace Belrilor.Vci4
                 int i;
                 object aUniqueId = null;
 
-                aUniqueId = null;
-
-                if (!(0 != (nint)m_psDevInf))
+                if (null == m_psDevInf)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -212,11 +207,7 @@ namespace Belrilor.Vci4
                     // from the native GUID field instead.
                     if ((0 >= i) || (printableString))
                     {
-                        Guid aDevIdGuid;
-
-                        aDevIdGuid = unchecked(new Guid((UInt32)m_psDevInf->UniqueHardwareId.Data1, (UInt16)m_psDevInf->UniqueHardwareId.Data2, (UInt16)m_psDevInf->UniqueHardwareId.Data3, ((byte)(m_psDevInf->UniqueHardwareId.Data4[0])), ((byte)(m_psDevInf->UniqueHardwareId.Data4[1])), ((byte)(m_psDevInf->UniqueHardwareId.Data4[2])), ((byte)(m_psDevInf->UniqueHardwareId.Data4[3])), ((byte)(m_psDevInf->UniqueHardwareId.Data4[4])), ((byte)(m_psDevInf->UniqueHardwareId.Data4[5])), ((byte)(m_psDevInf->UniqueHardwareId.Data4[6])), ((byte)(m_psDevInf->UniqueHardwareId.Data4[7]))));
-
-                        aUniqueId = aDevIdGuid;
+                        aUniqueId = new Guid(m_psDevInf->UniqueHardwareId.Data1, m_psDevInf->UniqueHardwareId.Data2, m_psDevInf->UniqueHardwareId.Data3, m_psDevInf->UniqueHardwareId.Data4[0], m_psDevInf->UniqueHardwareId.Data4[1], m_psDevInf->UniqueHardwareId.Data4[2], m_psDevInf->UniqueHardwareId.Data4[3], m_psDevInf->UniqueHardwareId.Data4[4], m_psDevInf->UniqueHardwareId.Data4[5], m_psDevInf->UniqueHardwareId.Data4[6], m_psDevInf->UniqueHardwareId.Data4[7]);
                     }
                     else
                     {
@@ -234,18 +225,15 @@ namespace Belrilor.Vci4
         {
             get
             {
-                if (!(0 != (nint)m_psDevInf))
+                if (null == m_psDevInf)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
                 GC.KeepAlive(this);
 
 
-                string aDesc;
-
                 // Reads the native text up to its first terminator.
-                aDesc = new string(m_psDevInf->Description);
-                return aDesc;
+                return new string(m_psDevInf->Description);
             }
         }
 
@@ -253,7 +241,7 @@ namespace Belrilor.Vci4
         {
             get
             {
-                if (!(0 != (nint)m_psDevInf))
+                if (null == m_psDevInf)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -261,10 +249,7 @@ namespace Belrilor.Vci4
                 GC.KeepAlive(this);
 
 
-                string aMan;
-
-                aMan = new string(m_psDevInf->Manufacturer);
-                return aMan;
+                return new string(m_psDevInf->Manufacturer);
             }
         }
         #endregion
@@ -364,7 +349,7 @@ namespace Belrilor.Vci4
             get
             {
                 // A null enumerator pointer means the enumerator has been disposed.
-                if (!(0 != (nint)m_pEnuDev))
+                if (null == m_pEnuDev)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -430,7 +415,7 @@ namespace Belrilor.Vci4
         /// </summary>
         public virtual unsafe IVciDeviceList GetDeviceList()
         {
-            if (!(0 != (nint)m_pDevMan))
+            if (null == m_pDevMan)
             {
                 throw (new ObjectDisposedException(GetType().FullName));
             }
@@ -511,8 +496,7 @@ namespace Belrilor.Vci4
         {
             get
             {
-                IVciDeviceManager aVciDevMgr = new VciDeviceManager();
-                return (aVciDevMgr);
+                return (new VciDeviceManager());
             }
         }
 
@@ -556,21 +540,15 @@ namespace Belrilor.Vci4
             if (typ == typeof(Belrilor.Vci4.Bal.Can.ICanMessage))
             {
                 // Returned as a default, boxed struct; Clear is not called on it.
-                Belrilor.Vci4.Bal.Can.CanMessage aMsg = default(Belrilor.Vci4.Bal.Can.CanMessage);
-
-                aRes = aMsg;
+                aRes = default(Belrilor.Vci4.Bal.Can.CanMessage);
             }
             else if (typ == typeof(Belrilor.Vci4.Bal.Can.ICanMessage2))
             {
-                Belrilor.Vci4.Bal.Can.CanMessage2 aMsg = default(Belrilor.Vci4.Bal.Can.CanMessage2);
-
-                aRes = aMsg;
+                aRes = default(Belrilor.Vci4.Bal.Can.CanMessage2);
             }
             else if (typ == typeof(Belrilor.Vci4.Bal.Lin.ILinMessage))
             {
-                Belrilor.Vci4.Bal.Lin.LinMessage aMsg = default(Belrilor.Vci4.Bal.Lin.LinMessage);
-
-                aRes = aMsg;
+                aRes = default(Belrilor.Vci4.Bal.Lin.LinMessage);
             }
             else
             {

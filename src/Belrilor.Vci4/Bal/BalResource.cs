@@ -59,8 +59,7 @@ namespace Belrilor.Vci4.Bal
 			// BusPort.
 			get
 			{
-				byte bBusTypeIndex = m_bBusTypeIndex;
-				return bBusTypeIndex;
+				return m_bBusTypeIndex;
 			}
 		}
 
@@ -95,8 +94,7 @@ namespace Belrilor.Vci4.Bal
 		/// <returns>A string representing the name of the BAL resource.</returns>
 		public override string ToString()
 		{
-			string szBusName = BusName;
-			return szBusName;
+			return BusName;
 		}
 
 		#endregion
@@ -125,8 +123,7 @@ namespace Belrilor.Vci4.Bal
 
 		public static bool operator !=(BalResource value1, BalResource value2)
 		{
-			bool fReturn = !(value1 == value2);
-			return fReturn;
+			return !(value1 == value2);
 		}
 		/// <summary>
 		/// Casting to object makes == compare references, not the overloaded operator. So Equals is
@@ -137,8 +134,7 @@ namespace Belrilor.Vci4.Bal
 			/* since the BAL resource is used as key within the resource objects 
 			 * and as such sometimes duplicates are detected which is correct
 			 */
-			bool fReturn = (obj == (object)this);
-			return fReturn;
+			return (obj == (object)this);
 		}
 
 		#endregion
@@ -146,9 +142,7 @@ namespace Belrilor.Vci4.Bal
 		public override int GetHashCode()
 		{
 			/* used to build hash table structures */
-			int nHashCode;
-			nHashCode = ((int)m_BusType << 8) + m_bPortNo;
-			return nHashCode;
+			return ((int)m_BusType << 8) + m_bPortNo;
 		}
 
 		#endregion
@@ -159,8 +153,7 @@ namespace Belrilor.Vci4.Bal
 		{
 			get 
 			{
-				byte bPortNo = m_bPortNo;
-				return bPortNo;
+				return m_bPortNo;
 			}
 		}
 

@@ -148,10 +148,8 @@ namespace Belrilor.Vci4.Bal.Can
         {
             CanMessageReader aR = null;
 
-            aR = null;
-
             // A null channel pointer means the channel is not open or was already disposed.
-            if (0 != (nint)m_pCanChn)
+            if (null != m_pCanChn)
             {
                 aR = new CanMessageReader(m_pCanChn);
             }
@@ -162,18 +160,15 @@ namespace Belrilor.Vci4.Bal.Can
             // channel.
             GC.KeepAlive(this);
 
-            ICanMessageReader aMsgReader = aR;
-
-            return (aMsgReader);
+            return (aR);
         }
 
         public virtual unsafe ICanMessageWriter GetMessageWriter()
         {
             CanMessageWriter aW = null;
 
-            aW = null;
             // A null channel pointer means the channel is not open or was already disposed.
-            if (0 != (nint)m_pCanChn)
+            if (null != m_pCanChn)
             {
                 aW = new CanMessageWriter(m_pCanChn);
             }

@@ -116,7 +116,7 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }

@@ -35,12 +35,7 @@ namespace Belrilor.Vci4.Bal.Can
         /// <seealso cref="ICanScheduler.AddMessage"/>
         public virtual ICanCyclicTXMsg AddMessage()
         {
-            
-            var canMsg = new CanCyclicTXMsg(this);
-            
-            var result = canMsg;
-
-            return result;
+            return new CanCyclicTXMsg(this);
         }
 
         /// <summary>

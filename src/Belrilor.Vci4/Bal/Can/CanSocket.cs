@@ -31,7 +31,7 @@ namespace Belrilor.Vci4.Bal.Can
 
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -39,7 +39,7 @@ namespace Belrilor.Vci4.Bal.Can
                 // free it in the middle of the read.
                 GC.KeepAlive(this);
 
-                return ((uint)(m_psCanCap->dwClockFreq));
+                return m_psCanCap->dwClockFreq;
             }
         }
 
@@ -51,13 +51,13 @@ namespace Belrilor.Vci4.Bal.Can
 
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
                 GC.KeepAlive(this);
 
-                return ((uint)(m_psCanCap->dwTscDivisor));
+                return m_psCanCap->dwTscDivisor;
             }
         }
 
@@ -69,13 +69,13 @@ namespace Belrilor.Vci4.Bal.Can
 
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
                 GC.KeepAlive(this);
 
-                return ((uint)(m_psCanCap->dwCmsDivisor));
+                return m_psCanCap->dwCmsDivisor;
             }
         }
 
@@ -87,13 +87,13 @@ namespace Belrilor.Vci4.Bal.Can
 
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
                 GC.KeepAlive(this);
 
-                return ((uint)m_psCanCap->dwCmsMaxTicks);
+                return m_psCanCap->dwCmsMaxTicks;
             }
         }
 
@@ -105,13 +105,13 @@ namespace Belrilor.Vci4.Bal.Can
 
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
                 GC.KeepAlive(this);
 
-                return ((uint)m_psCanCap->dwDtxDivisor);
+                return m_psCanCap->dwDtxDivisor;
             }
         }
 
@@ -123,13 +123,13 @@ namespace Belrilor.Vci4.Bal.Can
 
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
                 GC.KeepAlive(this);
 
-                return ((uint)(m_psCanCap->dwDtxMaxTicks));
+                return m_psCanCap->dwDtxMaxTicks;
             }
         }
 
@@ -142,7 +142,7 @@ namespace Belrilor.Vci4.Bal.Can
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -160,7 +160,7 @@ namespace Belrilor.Vci4.Bal.Can
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -175,7 +175,7 @@ namespace Belrilor.Vci4.Bal.Can
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -194,7 +194,7 @@ namespace Belrilor.Vci4.Bal.Can
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -209,7 +209,7 @@ namespace Belrilor.Vci4.Bal.Can
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -225,7 +225,7 @@ namespace Belrilor.Vci4.Bal.Can
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -240,7 +240,7 @@ namespace Belrilor.Vci4.Bal.Can
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -255,7 +255,7 @@ namespace Belrilor.Vci4.Bal.Can
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -270,7 +270,7 @@ namespace Belrilor.Vci4.Bal.Can
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }
@@ -285,7 +285,7 @@ namespace Belrilor.Vci4.Bal.Can
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                if (!(0 != (nint)m_psCanCap))
+                if (null == m_psCanCap)
                 {
                     throw (new ObjectDisposedException(GetType().FullName));
                 }

@@ -31,8 +31,7 @@ namespace Belrilor.Vci4.Bal.Lin
         {
             get
             {
-                uint t = m_LinMsg.dwTime;
-                return t;
+                return m_LinMsg.dwTime;
             }
             set
             {
@@ -47,8 +46,7 @@ namespace Belrilor.Vci4.Bal.Lin
         {
             get
             {
-                byte t = m_LinMsg.uMsgInfo.bPid;
-                return t;
+                return m_LinMsg.uMsgInfo.bPid;
             }
             set
             {
@@ -73,8 +71,7 @@ namespace Belrilor.Vci4.Bal.Lin
         {
             get
             {
-                byte t = m_LinMsg.uMsgInfo.bDlen;
-                return t;
+                return m_LinMsg.uMsgInfo.bDlen;
             }
             set
             {
@@ -98,15 +95,11 @@ namespace Belrilor.Vci4.Bal.Lin
         /// </summary>
         public override int GetHashCode()
         {
-            int t;
-            t = ProtId;
-            return t;
+            return ProtId;
         }
         public mgdLINMSG ToValue()
         {
-            mgdLINMSG t;
-            t = m_LinMsg;
-            return t;
+            return m_LinMsg;
         }
         public void SetValue(mgdLINMSG rawmsg)
         {
