@@ -12,10 +12,10 @@ namespace Belrilor.Vci4
 		private unsafe global::IVciDriver* m_pDrvObj;          // driver instance object
 		private unsafe global::_VCIDRIVERINFO* m_psDrvInf;     // driver information
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			// Destroy runs only when disposing explicitly; a false argument releases nothing here.
-			if (t)
+			if (disposing)
 			{
 				Destroy();
 			}
@@ -23,7 +23,7 @@ namespace Belrilor.Vci4
 
 		public void Dispose()
 		{
-			Dispose(t: true);
+			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
 	}

@@ -13,10 +13,10 @@ namespace Belrilor.Vci4
 		/// </summary>
 		private IVciDriver m_pCurDrv;                          // current driver item
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			// With a false argument, neither native nor managed members are touched.
-			if (t)
+			if (disposing)
 			{
 				Destroy();
 			}
@@ -24,7 +24,7 @@ namespace Belrilor.Vci4
 
 		public void Dispose()
 		{
-			Dispose(t: true);
+			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
 	}

@@ -12,9 +12,9 @@ namespace Belrilor.Vci4
 		private unsafe global::IVciDriverManager* m_pDrvMan;   // the driver manager
 		private unsafe global::IVciEnumDriver* m_pEnuDrv;      // the driver enumerator
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (t)
+			if (disposing)
 			{
 				Destroy();
 			}
@@ -24,7 +24,7 @@ namespace Belrilor.Vci4
 		{
 			// Releases the native objects first, then stops finalization, because cleanup has
 			// already happened.
-			Dispose(t: true);
+			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
 	}

@@ -7,9 +7,9 @@ namespace Belrilor.Vci4
 	{
 		private unsafe global::IVciDriverManager* m_pDrvMan;   // the driver manager
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (t)
+			if (disposing)
 			{
 				Destroy();
 			}
@@ -18,7 +18,7 @@ namespace Belrilor.Vci4
 		public void Dispose()
 		{
 			// Finalization is suppressed only after Destroy has released the native manager.
-			Dispose(t: true);
+			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
 	}

@@ -37,8 +37,7 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                uint t = 0U;
-                return t;
+                return 0U;
             }
             set
             {
@@ -48,14 +47,11 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                uint t;
-                t = m_CanMsg.dwMsgId;
-                return t;
+                return m_CanMsg.dwMsgId;
             }
             set
             {
-                bool tmp1 = m_CanMsg.dwMsgId != value;
-                m_isDirty |= tmp1;
+                m_isDirty |= m_CanMsg.dwMsgId != value;
                 m_CanMsg.dwMsgId = value;
             }
         }
@@ -67,14 +63,11 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                ushort t;
-                t = m_CanMsg.wCycleTime;
-                return t;
+                return m_CanMsg.wCycleTime;
             }
             set
             {
-                bool tmp1 = m_CanMsg.wCycleTime != value;
-                m_isDirty |= tmp1;
+                m_isDirty |= m_CanMsg.wCycleTime != value;
                 m_CanMsg.wCycleTime = value;
             }
         }
@@ -82,8 +75,7 @@ namespace Belrilor.Vci4.Bal.Can
         {
             set
             {
-                bool tmp1 = m_CanMsg.bIncrMode != (byte)value;
-                m_isDirty |= tmp1;
+                m_isDirty |= m_CanMsg.bIncrMode != (byte)value;
                 m_CanMsg.bIncrMode = (byte)value;
             }
         }
@@ -95,16 +87,13 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                byte t;
-                t = m_CanMsg.bByteIndex;
-                return t;
+                return m_CanMsg.bByteIndex;
             }
             set
             {
                 if (value < 64)
                 {
-                    bool tmp1 = m_CanMsg.bByteIndex != value;
-                    m_isDirty |= tmp1;
+                    m_isDirty |= m_CanMsg.bByteIndex != value;
                     m_CanMsg.bByteIndex = value;
                 }
                 else
@@ -120,7 +109,7 @@ namespace Belrilor.Vci4.Bal.Can
         /// </summary>
         public void Start(ushort repeatCount)
         {
-            if ((global::Belrilor.Vci4.Bal.BalResource)null != m_pCanShd)
+            if (null != m_pCanShd)
             {
                 if (m_isDirty)
                 {
@@ -136,7 +125,7 @@ namespace Belrilor.Vci4.Bal.Can
         }
         public void Stop()
         {
-            if ((global::Belrilor.Vci4.Bal.BalResource)null != m_pCanShd)
+            if (null != m_pCanShd)
             {
                 m_pCanShd.InternalStopMessage(this);
             }
@@ -149,7 +138,7 @@ namespace Belrilor.Vci4.Bal.Can
         /// </summary>
         public void Reset()
         {
-            if ((global::Belrilor.Vci4.Bal.BalResource)null != m_pCanShd)
+            if (null != m_pCanShd)
             {
                 m_pCanShd.InternalRemMessage(this);
             }
@@ -161,8 +150,7 @@ namespace Belrilor.Vci4.Bal.Can
         }
         public sealed override int GetHashCode()
         {
-            int t = (int)Identifier;
-            return t;
+            return (int)Identifier;
         }
 
         /// <summary>
@@ -190,8 +178,7 @@ namespace Belrilor.Vci4.Bal.Can
         /// </summary>
         public virtual ICanCyclicTXMsg2 AddMessage()
         {
-            ICanCyclicTXMsg2 t = new CanCyclicTXMsg2(this);
-            return t;
+            return new CanCyclicTXMsg2(this);
         }
         /// <summary>
         /// Own cleanup first, then the base socket in finally, so the base is freed even when

@@ -35,15 +35,15 @@ namespace Belrilor.Vci4.Bal.Can
         internal unsafe CanChannel2(global::IBalObject* pBalObj, byte bPortNo, byte busTypeIndex)
             : base(pBalObj, bPortNo, busTypeIndex)
         {
-            bool t = false;
+            bool InitializeDone = false;
             try
             {
-                m_pCanChn = (global::ICanChannel2*)0L;
-                t = true;
+                m_pCanChn = null;
+                InitializeDone = true;
             }
             finally
             {
-                if (!t)
+                if (!InitializeDone)
                 {
                     base.Dispose(true);
                 }

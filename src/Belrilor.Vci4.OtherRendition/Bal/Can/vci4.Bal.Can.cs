@@ -10,8 +10,7 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                uint t = m_CanMsg.dwTime;
-                return t;
+                return m_CanMsg.dwTime;
             }
             set
             {
@@ -26,8 +25,7 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                uint t = m_CanMsg.dwMsgId;
-                return t;
+                return m_CanMsg.dwMsgId;
             }
             set
             {
@@ -49,13 +47,11 @@ namespace Belrilor.Vci4.Bal.Can
         /// </summary>
         public override int GetHashCode()
         {
-            int t = (int)Identifier;
-            return t;
+            return (int)Identifier;
         }
         public mgdCANMSG ToCANMSG()
         {
-            mgdCANMSG t = m_CanMsg;
-            return t;
+            return m_CanMsg;
         }
         /// <summary>
         /// Copies field by field into the second-generation layout; only eight data bytes exist in
@@ -63,7 +59,7 @@ namespace Belrilor.Vci4.Bal.Can
         /// </summary>
         public mgdCANMSG2 ToCANMSG2()
         {
-            mgdCANMSG2 t = new mgdCANMSG2
+            return new mgdCANMSG2
             {
                 dwMsgId = m_CanMsg.dwMsgId,
                 dwTime = m_CanMsg.dwTime,
@@ -77,7 +73,6 @@ namespace Belrilor.Vci4.Bal.Can
                 bData7 = m_CanMsg.bData7,
                 bData8 = m_CanMsg.bData8
             };
-            return t;
         }
         /// <summary>
         /// Replaces the whole native message, including flags in uMsgInfo, with no validation.
@@ -100,8 +95,7 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                uint t = m_CanMsg.dwTime;
-                return t;
+                return m_CanMsg.dwTime;
             }
             set
             {
@@ -112,8 +106,7 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                uint t = m_CanMsg.dwMsgId;
-                return t;
+                return m_CanMsg.dwMsgId;
             }
             set
             {
@@ -127,8 +120,7 @@ namespace Belrilor.Vci4.Bal.Can
         }
         public override int GetHashCode()
         {
-            int t = (int)Identifier;
-            return t;
+            return (int)Identifier;
         }
         /// <summary>
         /// Narrows to the first-generation layout by copying only the first eight data bytes; any
@@ -136,7 +128,7 @@ namespace Belrilor.Vci4.Bal.Can
         /// </summary>
         public mgdCANMSG ToCANMSG()
         {
-            mgdCANMSG t = new mgdCANMSG
+            return new mgdCANMSG
             {
                 dwMsgId = m_CanMsg.dwMsgId,
                 dwTime = m_CanMsg.dwTime,
@@ -150,12 +142,10 @@ namespace Belrilor.Vci4.Bal.Can
                 bData7 = m_CanMsg.bData7,
                 bData8 = m_CanMsg.bData8
             };
-            return t;
         }
         public mgdCANMSG2 ToCANMSG2()
         {
-            mgdCANMSG2 t = m_CanMsg;
-            return t;
+            return m_CanMsg;
         }
         /// <summary>
         /// Overwrites the full native message without checking length or flags.
@@ -238,15 +228,15 @@ namespace Belrilor.Vci4.Bal.Can
         internal unsafe CanChannel(global::IBalObject* pBalObj, byte bPortNo, byte busTypeIndex)
             : base(pBalObj, bPortNo, busTypeIndex)
         {
-            bool t = false;
+            bool InitializeDone = false;
             try
             {
-                m_pCanChn = (global::ICanChannel*)0L;
-                t = true;
+                m_pCanChn = null;
+                InitializeDone = true;
             }
             finally
             {
-                if (!t)
+                if (!InitializeDone)
                 {
                     base.Dispose(true);
                 }

@@ -9,15 +9,15 @@ namespace Belrilor.Vci4.Bal.Lin
         internal unsafe LinMonitor(global::IBalObject* pBalObj, byte bPortNo, byte busTypeIndex)
             : base(pBalObj, bPortNo, busTypeIndex)
         {
-            bool t = false;
+            bool InitializeDone = false;
             try
             {
-                m_pLinMon = (global::ILinMonitor*)0L;
-                t = true;
+                m_pLinMon = null;
+                InitializeDone = true;
             }
             finally
             {
-                if (!t)
+                if (!InitializeDone)
                 {
                     base.Dispose(true);
                 }

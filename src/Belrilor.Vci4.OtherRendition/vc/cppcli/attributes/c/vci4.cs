@@ -337,10 +337,7 @@ namespace CrtImplementationDetails
         public override void GetObjectData(global::System.Runtime.Serialization.SerializationInfo info, global::System.Runtime.Serialization.StreamingContext context)
         {
             base.GetObjectData(info, context);
-            System.Exception tmp1;
-            System.Type t = typeof(System.Exception);
-            tmp1 = NestedException;
-            info.AddValue("NestedException", tmp1, t);
+            info.AddValue("NestedException", NestedException, typeof(System.Exception));
             System.GC.KeepAlive(this);
         }
 
@@ -351,11 +348,7 @@ namespace CrtImplementationDetails
         protected ModuleLoadExceptionHandlerException(global::System.Runtime.Serialization.SerializationInfo info, global::System.Runtime.Serialization.StreamingContext context)
             : base(info, context)
         {
-            string tmp1;
-            System.Type t;
-            t = typeof(System.Exception);
-            tmp1 = "NestedException";
-            NestedException = (System.Exception)info.GetValue(tmp1, t);
+            NestedException = (System.Exception)info.GetValue("NestedException", typeof(System.Exception));
             System.GC.KeepAlive(this);
         }
 
