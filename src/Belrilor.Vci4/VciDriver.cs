@@ -23,7 +23,7 @@ namespace Belrilor.Vci4
     {
       get
       {
-        if (IntPtr.Zero == (IntPtr)m_psDrvInf)
+        if (null == m_psDrvInf)
           throw new System.ObjectDisposedException(this.GetType().FullName);
         
         unsafe
@@ -40,7 +40,7 @@ namespace Belrilor.Vci4
     {
       get
       {
-        if (IntPtr.Zero == (IntPtr)m_psDrvInf)
+        if (null == m_psDrvInf)
           throw new System.ObjectDisposedException(this.GetType().FullName);
         unsafe
         {
@@ -64,7 +64,7 @@ namespace Belrilor.Vci4
     {
       get
       {
-        if (IntPtr.Zero == (IntPtr)m_psDrvInf)
+        if (null == m_psDrvInf)
           throw new System.ObjectDisposedException(this.GetType().FullName);
         
         unsafe

@@ -23,7 +23,7 @@ namespace Belrilor.Vci4
       {
         // The disposed check comes first so a disposed enumerator reports ObjectDisposedException
         // rather than InvalidOperationException.
-        if (IntPtr.Zero == (IntPtr)m_pEnuDrv)
+        if (null == m_pEnuDrv)
           throw new System.ObjectDisposedException(this.GetType().FullName);
 
         if (null == m_pCurDrv)

@@ -16,7 +16,7 @@ namespace Belrilor.Vci4
     {
       // A disposed manager has a null pointer, so handing it to a new list would pass on a freed
       // interface.
-      if (IntPtr.Zero == (IntPtr)m_pDrvMan)
+      if (null == m_pDrvMan)
         throw new System.ObjectDisposedException(this.GetType().FullName);
       unsafe
       { 

@@ -47,7 +47,6 @@ namespace Belrilor.Vci4.Bal.Can
         public virtual unsafe ICanMessageReader GetMessageReader()
         {
             var result = default(CanMessageReader);
-            result = null;
 
             // A null channel pointer means the channel is not open or is disposed, so no reader
             // can be built on it.
@@ -62,15 +61,13 @@ namespace Belrilor.Vci4.Bal.Can
                 throw new System.ObjectDisposedException(GetType().FullName);
             }
             GC.KeepAlive(this);
-            var result_ = result;
-            return result_;
+            return result;
         }
 
         /// <seealso cref="ICanChannel2.GetMessageWriter"/>
         public virtual unsafe ICanMessageWriter GetMessageWriter()
         {
             var result = default(CanMessageWriter);
-            result = null;
 
             if (null != m_pCanChn)
             {
@@ -82,8 +79,7 @@ namespace Belrilor.Vci4.Bal.Can
                 throw new System.ObjectDisposedException(GetType().FullName);
             }
             GC.KeepAlive(this);
-            var result_ = result;
-            return result_;
+            return result;
         }
 
         /// <summary>

@@ -30,9 +30,7 @@ namespace Belrilor.Vci4.Bal.Can
             // Always returns 0, and the setter discards its value.
             get
             {
-                uint result = default(uint);
-                result = 0;
-                return result;
+                return 0;
             }
             set
             {
@@ -43,8 +41,7 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                uint result = (m_CanMsg.dwMsgId);
-                return result;
+                return m_CanMsg.dwMsgId;
             }
             set
             {
@@ -57,8 +54,7 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                ushort result = (m_CanMsg.wCycleTime);
-                return result;
+                return m_CanMsg.wCycleTime;
             }
             set
             {
@@ -81,8 +77,7 @@ namespace Belrilor.Vci4.Bal.Can
         {
             get
             {
-                byte result = m_CanMsg.bByteIndex;
-                return result;
+                return m_CanMsg.bByteIndex;
             }
             set
             {
@@ -172,8 +167,7 @@ namespace Belrilor.Vci4.Bal.Can
         /// </summary>
         public sealed override int GetHashCode()
         {
-            int result = (int)Identifier;
-            return result;
+            return (int)Identifier;
         }
 
         /// <summary>

@@ -35,12 +35,7 @@ namespace Belrilor.Vci4.Bal.Can
         /// <seealso cref="ICanScheduler2.AddMessage"/>
         public virtual ICanCyclicTXMsg2 AddMessage()
         {
-            
-            var canMsg = new CanCyclicTXMsg2(this);
-            
-            var result = canMsg;
-
-            return result;
+            return new CanCyclicTXMsg2(this);
         }
 
         /// <summary>

@@ -43,8 +43,7 @@ namespace Belrilor.Vci4.Bal.Can
                 // Keeps this object reachable until the native field is read, so a finalizer
                 // cannot free the block mid-read.
                 GC.KeepAlive(this);
-                uint result = (uint)(m_psCanCap->m_dwClockFreq);
-                return result;
+                return (uint)(m_psCanCap->m_dwClockFreq);
             }
         }
 
@@ -138,8 +137,7 @@ namespace Belrilor.Vci4.Bal.Can
                 GC.KeepAlive(this);
                 // Raw frequency from the driver; dividing by TimeStampCounterDivisor gives the
                 // counter rate, for example 80000000 / 80 = 1000000 ticks per second.
-                uint result = (uint)(m_psCanCap->m_dwTSClockFreq);
-                return result;
+                return (uint)(m_psCanCap->m_dwTSClockFreq);
             }
         }
 
@@ -153,8 +151,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                uint result = (uint)(m_psCanCap->m_dwTSDivisor);
-                return result;
+                return (uint)(m_psCanCap->m_dwTSDivisor);
             }
         }
 
@@ -170,8 +167,7 @@ namespace Belrilor.Vci4.Bal.Can
                 GC.KeepAlive(this);
                 // Together with CyclicMessageTimerDivisor this sets the tick length used by
                 // CycleTicks on cyclic messages.
-                uint result = (uint)(m_psCanCap->m_dwCycTMRClockFreq);
-                return result;
+                return (uint)(m_psCanCap->m_dwCycTMRClockFreq);
             }
         }
 
@@ -185,8 +181,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                uint result = (uint)(m_psCanCap->m_dwCycTMRDivisor);
-                return result;
+                return (uint)(m_psCanCap->m_dwCycTMRDivisor);
             }
         }
         
@@ -202,8 +197,7 @@ namespace Belrilor.Vci4.Bal.Can
                 GC.KeepAlive(this);
                 // Upper bound for a cyclic message period in timer ticks as the controller reports
                 // it.
-                uint result = (uint)(m_psCanCap->m_dwMaxCyclicMsgTicks);
-                return result;
+                return (uint)(m_psCanCap->m_dwMaxCyclicMsgTicks);
             }
         }
         
@@ -217,8 +211,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                uint result = (uint)(m_psCanCap->m_dwDlyTXTMRClockFreq);
-                return result;
+                return (uint)(m_psCanCap->m_dwDlyTXTMRClockFreq);
             }
         }
         
@@ -232,8 +225,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                uint result = (uint)(m_psCanCap->m_dwDlyTXTMRDivisor);
-                return result;
+                return (uint)(m_psCanCap->m_dwDlyTXTMRDivisor);
             }
         }
 
@@ -247,8 +239,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                uint result = (uint)(m_psCanCap->m_dwMaxDlyTXTicks);
-                return result;
+                return (uint)(m_psCanCap->m_dwMaxDlyTXTicks);
             }
         }
 
@@ -265,10 +256,8 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                // Any set bit of the flag gives true; the ternary and the comparison with zero
-                // reduce the mask to a plain bool.
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.StdOrExtFrames))) ? 1 : 0) != 0;
-                return result;
+                // Any set bit of the flag gives true.
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.StdOrExtFrames));
             }
         }
 
@@ -285,8 +274,7 @@ namespace Belrilor.Vci4.Bal.Can
                 GC.KeepAlive(this);
                 // Distinct from SupportsStdOrExtFrames: this flag reports both frame formats at
                 // once, the other either one.
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.StdAndExtFrames))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.StdAndExtFrames));
             }
         }
 
@@ -301,8 +289,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.RemoteFrames))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.RemoteFrames));
             }
         }
 
@@ -317,8 +304,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ErrorFrames))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ErrorFrames));
             }
         }
 
@@ -335,8 +321,7 @@ namespace Belrilor.Vci4.Bal.Can
                 GC.KeepAlive(this);
                 // Each feature getter tests one CanFeatures bit in the same m_dwFeatures word, so
                 // adding a feature needs only a new mask.
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.BusLoad))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.BusLoad));
             }
         }
 
@@ -351,8 +336,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ExactMsgFilter))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ExactMsgFilter));
             }
         }
 
@@ -367,8 +351,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ListenOnly))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ListenOnly));
             }
         }
 
@@ -383,8 +366,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.CyclicMessages))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.CyclicMessages));
             }
         }
 
@@ -399,8 +381,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ErrCreation))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ErrCreation));
             }
         }
 
@@ -415,8 +396,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.DelayedTxMessages))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.DelayedTxMessages));
             }
         }
 
@@ -431,8 +411,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.SingleShotMessages))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.SingleShotMessages));
             }
         }
 
@@ -447,8 +426,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.HighPriorityMessages))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.HighPriorityMessages));
             }
         }
        
@@ -463,8 +441,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.AutoBaudrate))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.AutoBaudrate));
             }
         }
 
@@ -479,8 +456,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ExtendedDataLength))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.ExtendedDataLength));
             }
         }
 
@@ -495,8 +471,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.FastDataRate))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.FastDataRate));
             }
         }
 
@@ -511,8 +486,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.IsoFDFrames))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.IsoFDFrames));
             }
         }
 
@@ -527,8 +501,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.NonIsoFDFrames))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.NonIsoFDFrames));
             }
         }
         
@@ -543,8 +516,7 @@ namespace Belrilor.Vci4.Bal.Can
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
                 GC.KeepAlive(this);
-                bool result = ((0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.Extended64BitTimeStamp))) ? 1 : 0) != 0;
-                return result;
+                return 0 != ((m_psCanCap->m_dwFeatures) & (uint)(CanFeatures.Extended64BitTimeStamp));
             }
         }
 
