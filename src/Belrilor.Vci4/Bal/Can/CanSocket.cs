@@ -261,7 +261,7 @@ namespace Belrilor.Vci4.Bal.Can
                 }
                 GC.KeepAlive(this);
 
-                return (0 != (m_psCanCap->dwFeatures & 0x0080));
+                return (0 != (m_psCanCap->dwFeatures & (uint)CanFeatures.Scheduler));
             }
         }
 
