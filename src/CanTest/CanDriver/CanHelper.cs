@@ -198,7 +198,7 @@ namespace CanTest.CanDriver
         /// <returns>The device open.</returns>
         public bool CanDeviceOpen(CanDeviceType canDeviceType, uint devIndex)
         {
-            bool errorReport = false;
+            bool result = false;
 
             try
             {
@@ -213,7 +213,7 @@ namespace CanTest.CanDriver
                     if (1 == USBCan.VCI_OpenDevice(Default_USB_Can_Device, devIndex, Convert.ToUInt32(0)))
                     {
                         CanDevIndex = devIndex;
-                        errorReport = true;
+                        result = true;
                     }
                     else
                     {
@@ -221,7 +221,7 @@ namespace CanTest.CanDriver
                         if (1 == USBCan.VCI_OpenDevice(Default_USB_Can_Device, devIndex, Convert.ToUInt32(0)))  //打开设备   
                         {
                             CanDevIndex = devIndex;
-                            errorReport = true;
+                            result = true;
                         }
                     }
                 }
@@ -231,7 +231,7 @@ namespace CanTest.CanDriver
                     if (1 == CXKJ_Can.VCI_OpenDevice(Default_USB_Can_Device, devIndex, Convert.ToUInt32(0)))
                     {
                         CanDevIndex = devIndex;
-                        errorReport = true;
+                        result = true;
                     }
                     else
                     {
@@ -239,7 +239,7 @@ namespace CanTest.CanDriver
                         if (1 == CXKJ_Can.VCI_OpenDevice(Default_USB_Can_Device, devIndex, Convert.ToUInt32(0)))
                         {
                             CanDevIndex = devIndex;
-                            errorReport = true;
+                            result = true;
                         }
                     }
                 }
@@ -259,14 +259,14 @@ namespace CanTest.CanDriver
                         Laike.Can.CanCmd.CanCmd.CAN_WriteRegister(this.Default_LK_Can_Handle, this.CanChannel, 0xFE, ref BtrType, 1);
                         byte WorkMode = 1;
                         Laike.Can.CanCmd.CanCmd.CAN_WriteRegister(this.Default_LK_Can_Handle, this.CanChannel, 0xFF, ref WorkMode, 1);
-                        errorReport = true;
+                        result = true;
                     }
                 }
                 else if (CanDeviceType.PCAN == this.DeviceType)
                 {
                     // PCAN needs no separate open step. The channel is opened by Api.Initialize in
                     // CanDeviceInit.
-                    errorReport = true;
+                    result = true;
                 }
                 else if (CanDeviceType.ZLG_CAN == this.DeviceType)
                 {
@@ -277,7 +277,7 @@ namespace CanTest.CanDriver
                     if (ZlgDevHandle != IntPtr.Zero)
                     {
                         CanDevIndex = devIndex;
-                        errorReport = true;
+                        result = true;
                     }
                     else
                     {
@@ -286,7 +286,7 @@ namespace CanTest.CanDriver
                         if (ZlgDevHandle != IntPtr.Zero)
                         {
                             CanDevIndex = devIndex;
-                            errorReport = true;
+                            result = true;
                         }
                     }
                 }
@@ -296,12 +296,12 @@ namespace CanTest.CanDriver
                     if (ECAN.ECANStatus.STATUS_OK == ECAN.ECANDLL.OpenDevice(this.Default_GC_Can_Device, devIndex, Convert.ToUInt32(0)))
                     {
                         CanDevIndex = devIndex;
-                        errorReport = true;
+                        result = true;
                     }
                 }
                 else
                 {
-                    errorReport = false;
+                    result = false;
                 }
             }
             catch (Exception ex)
@@ -310,10 +310,10 @@ namespace CanTest.CanDriver
                 // return value is false unless a branch had already succeeded before the
                 // exception.
                 MessageBox.Show(ex.Message.ToString());
-                return errorReport;
+                return result;
             }
 
-            return errorReport;
+            return result;
         }
 
         /// <summary>
@@ -322,7 +322,7 @@ namespace CanTest.CanDriver
         /// <returns>The device close.</returns>
         public bool CanDeviceClose()
         {
-            bool errorReport = false;
+            bool result = false;
 
             try
             {
@@ -354,7 +354,7 @@ namespace CanTest.CanDriver
                     while (this.IsDeviceBusy) { }
                     if (1 == USBCan.VCI_CloseDevice(this.Default_USB_Can_Device, Convert.ToUInt32(this.CanDevIndex)))  //关闭设备
                     {
-                        errorReport = true;
+                        result = true;
                     }
                 }
                 else if (CanDeviceType.CXKJ_CAN == this.DeviceType)
@@ -364,25 +364,25 @@ namespace CanTest.CanDriver
                     while (this.IsDeviceBusy) { }
                     if (1 == CXKJ_Can.VCI_CloseDevice(this.Default_USB_Can_Device, Convert.ToUInt32(this.CanDevIndex)))  //关闭设备
                     {
-                        errorReport = true;
+                        result = true;
                     }
                 }
                 else if (CanDeviceType.LK_BLUE == this.DeviceType)
                 {
                     while (this.IsDeviceBusy) { }
                     Laike.Can.CanCmd.CanCmd.CAN_DeviceClose(this.Default_LK_Can_Handle);
-                    errorReport = true;
+                    result = true;
                 }
                 else if (CanDeviceType.BELRILOR == this.DeviceType)
                 {
                     this.canBelrilor.FinalizeApp();
-                    errorReport = true;
+                    result = true;
                 }
                 else if (CanDeviceType.PCAN == this.DeviceType)
                 {
                     if (Peak.Can.Basic.PcanStatus.OK == Peak.Can.Basic.Api.Uninitialize(this.pcanChannel))
                     {
-                        errorReport = true;
+                        result = true;
                     }
                 }
                 else if (CanDeviceType.ZLG_CAN == this.DeviceType)
@@ -391,27 +391,27 @@ namespace CanTest.CanDriver
                     while (this.IsDeviceBusy) { }
                     if (1 == ZLGAPI.ZLGCAN.ZCAN_CloseDevice(ZlgDevHandle))
                     {
-                        errorReport = true;
+                        result = true;
                     }
                 }
                 else if (CanDeviceType.GC_CAN == this.DeviceType)
                 {
                     while (this.IsDeviceBusy) { }
                     ECAN.ECANDLL.CloseDevice(this.Default_GC_Can_Device, this.CanDevIndex);
-                    errorReport = true;
+                    result = true;
                 }
 
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message.ToString());
-                return errorReport;
+                return result;
             }
 
             // IsDeviceConnected is cleared only on the normal path. If an exception was caught
             // above, it keeps its previous value.
             this.IsDeviceConnected = false;
-            return errorReport;
+            return result;
         }
 
         /// <summary>
@@ -422,7 +422,7 @@ namespace CanTest.CanDriver
         /// <param name="canConfig">Can config.</param>
         public bool CanDeviceInit(CanDeviceType canDeviceType, uint devIndex, uint channel, CanConfig canConfig)
         {
-            bool errorReport = false;  // 执行结果
+            bool result = false;  // 执行结果
             // The chosen type and index are written to fields before the attempt, because the
             // close, reset and read paths all read these fields.
             this.DeviceType = canDeviceType;
@@ -463,7 +463,7 @@ namespace CanTest.CanDriver
                             USBCan.VCI_ClearBuffer(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel);
                             if (USBCan.VCI_StartCAN(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel) == 1)
                             {
-                                errorReport = true;
+                                result = true;
                             }
                         }
                         else
@@ -477,7 +477,7 @@ namespace CanTest.CanDriver
                                 USBCan.VCI_ClearBuffer(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel);
                                 if (USBCan.VCI_StartCAN(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel) == 1)
                                 {
-                                    errorReport = true;
+                                    result = true;
                                 }
                             }
                         }
@@ -501,14 +501,14 @@ namespace CanTest.CanDriver
                                 USBCan.VCI_ClearBuffer(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel);
                                 if (USBCan.VCI_StartCAN(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel) == 1)
                                 {
-                                    errorReport = true;
+                                    result = true;
                                 }
                             }
                         }
                     }
                     // A device whose channel did not start is closed again, so that it is not left
                     // open while DeviceType is reset to NONE.
-                    if (!errorReport)
+                    if (!result)
                     {
                         USBCan.VCI_CloseDevice(this.Default_USB_Can_Device, this.CanDevIndex);
                     }
@@ -530,7 +530,7 @@ namespace CanTest.CanDriver
                             CXKJ_Can.VCI_ClearBuffer(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel);
                             if (CXKJ_Can.VCI_StartCAN(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel) == 1)
                             {
-                                errorReport = true;
+                                result = true;
                             }
                         }
                         else
@@ -544,7 +544,7 @@ namespace CanTest.CanDriver
                                     // CanChannel already equals channel from the top of this
                                     // method, so this assignment leaves it unchanged.
                                     this.CanChannel = channel;
-                                    errorReport = true;
+                                    result = true;
                                 }
                             }
                         }
@@ -566,12 +566,12 @@ namespace CanTest.CanDriver
                                 CXKJ_Can.VCI_ClearBuffer(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel);
                                 if (CXKJ_Can.VCI_StartCAN(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel) == 1)
                                 {
-                                    errorReport = true;
+                                    result = true;
                                 }
                             }
                         }
                     }
-                    if (!errorReport)
+                    if (!result)
                     {
                         CXKJ_Can.VCI_CloseDevice(this.Default_USB_Can_Device, this.CanDevIndex);
                     }
@@ -603,7 +603,7 @@ namespace CanTest.CanDriver
                         var canOpenState = Laike.Can.CanCmd.CanCmd.CAN_ChannelStart(this.Default_LK_Can_Handle, this.CanChannel, ref this.LK_Config);
                         if (1 == canOpenState)//值为0：打开设备失败；值为1：打开设备成功
                         {
-                            errorReport = true;
+                            result = true;
                         }
                         else
                         {
@@ -651,16 +651,16 @@ namespace CanTest.CanDriver
                                                 belrilorCANBaudrate  //设置波特率
                                                 ) == true)
                         {
-                            errorReport = true;
+                            result = true;
                         }
                         else
                         {
-                            errorReport = false;
+                            result = false;
                         }
                     }
                     else
                     {
-                        errorReport = false;
+                        result = false;
                     }
                 }
                 else if (CanDeviceType.PCAN == this.DeviceType)
@@ -699,7 +699,7 @@ namespace CanTest.CanDriver
                         // Bus-off auto reset is switched on so the channel recovers from bus-off
                         // without the tool calling Reset.
                         Peak.Can.Basic.Api.SetValue(this.pcanChannel, Peak.Can.Basic.PcanParameter.BusOffAutoReset, Peak.Can.Basic.ParameterValue.Activation.On);
-                        errorReport = true;
+                        result = true;
                     }
                 }
                 else if (CanDeviceType.ZLG_CAN == this.DeviceType)
@@ -752,7 +752,7 @@ namespace CanTest.CanDriver
                         if (ZlgChnHandle != IntPtr.Zero)
                         {
                             ZLGAPI.ZLGCAN.ZCAN_ClearBuffer(ZlgChnHandle);
-                            errorReport = true;
+                            result = true;
                         }
                         else
                         {
@@ -767,7 +767,7 @@ namespace CanTest.CanDriver
                                 if (ZlgChnHandle != IntPtr.Zero)
                                 {
                                     ZLGAPI.ZLGCAN.ZCAN_ClearBuffer(ZlgChnHandle);
-                                    errorReport = true;
+                                    result = true;
                                 }
                             }
                         }
@@ -782,7 +782,7 @@ namespace CanTest.CanDriver
                             if (ZlgChnHandle != IntPtr.Zero)
                             {
                                 ZLGAPI.ZLGCAN.ZCAN_ClearBuffer(ZlgChnHandle);
-                                errorReport = true;
+                                result = true;
                             }
                         }
                     }
@@ -836,9 +836,9 @@ namespace CanTest.CanDriver
                         if (ECAN.ECANDLL.InitCAN(this.Default_GC_Can_Device, CanDevIndex, this.CanChannel, ref GcCanInitConfig) == ECAN.ECANStatus.STATUS_OK)
                         {
                             // Like the other families, the channel is started once it is initialised.
-                            errorReport = ECAN.ECANDLL.StartCAN(this.Default_GC_Can_Device, CanDevIndex, this.CanChannel) == ECAN.ECANStatus.STATUS_OK;
+                            result = ECAN.ECANDLL.StartCAN(this.Default_GC_Can_Device, CanDevIndex, this.CanChannel) == ECAN.ECANStatus.STATUS_OK;
                         }
-                        if (!errorReport)
+                        if (!result)
                         {
                             // If InitCAN or StartCAN fails, the device is closed again so that it is
                             // not left open while DeviceType is reset to NONE.
@@ -848,7 +848,7 @@ namespace CanTest.CanDriver
                 }
                 else
                 {
-                    errorReport = false;
+                    result = false;
                 }
             }
             catch (Exception)
@@ -858,7 +858,7 @@ namespace CanTest.CanDriver
                 this.IsDeviceConnected = false;
             }
 
-            if (errorReport)
+            if (result)
             {
                 this.IsDeviceConnected = true;
                 // The close flag is cleared before the thread starts. Otherwise the loop condition
@@ -877,7 +877,7 @@ namespace CanTest.CanDriver
                 this.DeviceType = CanDeviceType.NONE;
             }
 
-            return errorReport;
+            return result;
         }
 
         /// <summary>
@@ -944,11 +944,11 @@ namespace CanTest.CanDriver
         /// <param name="data">Data.</param>
         public bool CanSendData(uint canId, bool isExtern, byte[] data)
         {
-            bool errorReport = false; //发送结果
+            bool result = false; //发送结果
             // Sending is refused while no device is connected or while a close is in progress.
             if (this.IsDeviceConnected != true || this.IsCloseDevice == true)
             {
-                return errorReport;
+                return result;
             }
             CanMsgFrame cmf = new CanMsgFrame();
 
@@ -960,9 +960,9 @@ namespace CanTest.CanDriver
             cmf.IsExtend = isExtern;
             cmf.data = data;
 
-            errorReport = this.CanDeviceWrite(cmf);
+            result = this.CanDeviceWrite(cmf);
 
-            return errorReport;
+            return result;
         }
 
         /// <summary>

@@ -23,11 +23,11 @@ namespace CanTest.CanDriver
         /// <returns><c>true</c> when the driver took the frame.</returns>
         public bool CanDeviceWrite(CanMsgFrame cmf)
         {
-            bool errorReport = false;
+            bool result = false;
             // Classic CAN carries at most 8 data bytes.
             if (cmf.dlc > 8)
             {
-                return errorReport;
+                return result;
             }
             this.IsDeviceBusy = true;
             try
@@ -35,12 +35,12 @@ namespace CanTest.CanDriver
                 if (CanDeviceType.USB_CAN == this.DeviceType)
                 {
                     CXKJ_Can.VCI_CAN_OBJ obj = ToVciCanObj(cmf);
-                    errorReport = 1 == USBCan.VCI_Transmit(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel, ref obj, 1);
+                    result = 1 == USBCan.VCI_Transmit(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel, ref obj, 1);
                 }
                 else if (CanDeviceType.CXKJ_CAN == this.DeviceType)
                 {
                     CXKJ_Can.VCI_CAN_OBJ obj = ToVciCanObj(cmf);
-                    errorReport = 1 == CXKJ_Can.VCI_Transmit(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel, ref obj, 1);
+                    result = 1 == CXKJ_Can.VCI_Transmit(this.Default_USB_Can_Device, this.CanDevIndex, this.CanChannel, ref obj, 1);
                 }
                 else if (CanDeviceType.LK_BLUE == this.DeviceType)
                 {
@@ -50,7 +50,7 @@ namespace CanTest.CanDriver
                     frame.bExternFlag = (byte)(cmf.IsExtend ? 1 : 0);
                     frame.nDataLen = cmf.dlc;
                     frame.arryData = CopyData(cmf.data, cmf.dlc, 8);
-                    errorReport = 1 == Laike.Can.CanCmd.CanCmd.CAN_ChannelSend(this.Default_LK_Can_Handle, this.CanChannel, new[] { frame }, 1);
+                    result = 1 == Laike.Can.CanCmd.CanCmd.CAN_ChannelSend(this.Default_LK_Can_Handle, this.CanChannel, new[] { frame }, 1);
                 }
                 else if (CanDeviceType.BELRILOR == this.DeviceType)
                 {
@@ -64,7 +64,7 @@ namespace CanTest.CanDriver
                     {
                         canMessage[i] = cmf.data[i];
                     }
-                    errorReport = this.canBelrilor.TransmitData(canMessage);
+                    result = this.canBelrilor.TransmitData(canMessage);
                 }
                 else if (CanDeviceType.PCAN == this.DeviceType)
                 {
@@ -74,7 +74,7 @@ namespace CanTest.CanDriver
                                         | (cmf.IsRemote ? Peak.Can.Basic.MessageType.RemoteRequest : Peak.Can.Basic.MessageType.Standard);
                     pcanMessage.DLC = cmf.dlc;
                     pcanMessage.Data = CopyData(cmf.data, cmf.dlc, 8);
-                    errorReport = Peak.Can.Basic.PcanStatus.OK == Peak.Can.Basic.Api.Write(this.pcanChannel, pcanMessage);
+                    result = Peak.Can.Basic.PcanStatus.OK == Peak.Can.Basic.Api.Write(this.pcanChannel, pcanMessage);
                 }
                 else if (CanDeviceType.ZLG_CAN == this.DeviceType)
                 {
@@ -84,7 +84,7 @@ namespace CanTest.CanDriver
                                               | (cmf.IsRemote ? ZLGAPI.ZLGCAN.CAN_RTR_FLAG : 0);
                     transmitData.frame.can_dlc = cmf.dlc;
                     transmitData.frame.data = CopyData(cmf.data, cmf.dlc, 8);
-                    errorReport = 1 == ZLGAPI.ZLGCAN.ZCAN_Transmit(ZlgChnHandle, new[] { transmitData }, 1);
+                    result = 1 == ZLGAPI.ZLGCAN.ZCAN_Transmit(ZlgChnHandle, new[] { transmitData }, 1);
                 }
                 else if (CanDeviceType.GC_CAN == this.DeviceType)
                 {
@@ -95,19 +95,19 @@ namespace CanTest.CanDriver
                     obj.DataLen = cmf.dlc;
                     obj.data = CopyData(cmf.data, cmf.dlc, 8);
                     obj.Reserved = new byte[3];
-                    errorReport = ECAN.ECANStatus.STATUS_OK == ECAN.ECANDLL.Transmit(this.Default_GC_Can_Device, this.CanDevIndex, this.CanChannel, new[] { obj }, 1);
+                    result = ECAN.ECANStatus.STATUS_OK == ECAN.ECANDLL.Transmit(this.Default_GC_Can_Device, this.CanDevIndex, this.CanChannel, new[] { obj }, 1);
                 }
             }
             catch (Exception)
             {
-                errorReport = false;
+                result = false;
             }
             finally
             {
                 this.IsDeviceBusy = false;
             }
 
-            return errorReport;
+            return result;
         }
 
         /// <summary>
