@@ -68,7 +68,7 @@ namespace Belrilor.Vci4
         {
             // Uses the same 16-bit key as Equals, so objects that are equal always have equal
             // hashes.
-            return ((int)(UInt16)((int)m_BusType << 8 | (int)(m_CtrlType)));
+            return ((UInt16)((int)m_BusType << 8 | (int)(m_CtrlType)));
         }
 
         #endregion
@@ -186,7 +186,7 @@ namespace Belrilor.Vci4
                 // ends at -1.
                 for (i = 15; i >= 0; --i)
                 {
-                    if ((byte)(m_psDevInf->dwReserved2[i]) != 0)
+                    if (m_psDevInf->dwReserved2[i] != 0)
                         break;
                 }
 
