@@ -56,15 +56,13 @@ namespace Belrilor.Vci4.Bal.Can
                 {
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
-                CanBitrate2 res;
                 // Copies the minimum arbitration bitrate out of native memory into a managed
                 // value, so the caller holds no pointer into the capability block.
                 CanBitrate2 bitrate = new CanBitrate2((CanBitrateMode)(m_psCanCap->m_MinArbiBitrate.m_wMode), m_psCanCap->m_MinArbiBitrate.m_dwBPS, m_psCanCap->m_MinArbiBitrate.m_wTSEG1, m_psCanCap->m_MinArbiBitrate.m_wTSEG2, m_psCanCap->m_MinArbiBitrate.m_wSJW, m_psCanCap->m_MinArbiBitrate.m_wSAM);
                 // Placed after the copy so the object stays alive while the native fields are
                 // read.
                 GC.KeepAlive(this);
-                res = bitrate;
-                return res;
+                return bitrate;
             }
         }
 
@@ -77,13 +75,11 @@ namespace Belrilor.Vci4.Bal.Can
                 {
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
-                CanBitrate2 res;
                 // Same field-by-field copy as the minimum, taken from the maximum arbitration
                 // entry.
                 CanBitrate2 bitrate = new CanBitrate2((CanBitrateMode)(m_psCanCap->m_MaxArbiBitrate.m_wMode), m_psCanCap->m_MaxArbiBitrate.m_dwBPS, m_psCanCap->m_MaxArbiBitrate.m_wTSEG1, m_psCanCap->m_MaxArbiBitrate.m_wTSEG2, m_psCanCap->m_MaxArbiBitrate.m_wSJW, m_psCanCap->m_MaxArbiBitrate.m_wSAM);
                 GC.KeepAlive(this);
-                res = bitrate;
-                return res;
+                return bitrate;
             }
         }
 
@@ -96,13 +92,11 @@ namespace Belrilor.Vci4.Bal.Can
                 {
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
-                CanBitrate2 res;
                 // Fast-data limits use the same layout as the arbitration limits, so the
                 // constructor arguments follow the same order.
                 CanBitrate2 bitrate = new CanBitrate2((CanBitrateMode)(m_psCanCap->m_MinDataBitrate.m_wMode), m_psCanCap->m_MinDataBitrate.m_dwBPS, m_psCanCap->m_MinDataBitrate.m_wTSEG1, m_psCanCap->m_MinDataBitrate.m_wTSEG2, m_psCanCap->m_MinDataBitrate.m_wSJW, m_psCanCap->m_MinDataBitrate.m_wSAM);
                 GC.KeepAlive(this);
-                res = bitrate;
-                return res;
+                return bitrate;
             }
         }
 
@@ -115,13 +109,11 @@ namespace Belrilor.Vci4.Bal.Can
                 {
                     throw new System.ObjectDisposedException(GetType().FullName);
                 }
-                CanBitrate2 res;
                 // Values are copied as the driver reports them and are not checked against the
                 // minimum.
                 CanBitrate2 bitrate = new CanBitrate2((CanBitrateMode)(m_psCanCap->m_MaxDataBitrate.m_wMode), m_psCanCap->m_MaxDataBitrate.m_dwBPS, m_psCanCap->m_MaxDataBitrate.m_wTSEG1, m_psCanCap->m_MaxDataBitrate.m_wTSEG2, m_psCanCap->m_MaxDataBitrate.m_wSJW, m_psCanCap->m_MaxDataBitrate.m_wSAM);
                 GC.KeepAlive(this);
-                res = bitrate;
-                return res;
+                return bitrate;
             }
         }
 
