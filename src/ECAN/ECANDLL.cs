@@ -32,7 +32,7 @@ namespace ECAN
         [DllImport("ECANVCI.dll")]
         public static extern ECANStatus ReadErrInfo(UInt32 DeviceType, UInt32 DeviceInd, UInt32 CANInd, out CAN_ERR_INFO ReadErrInfo);
         [DllImport("ECANVCI.dll")]
-        public static extern ECANStatus ReadBoardInfo(UInt32 DeviceType, UInt32 DeviceInd, out BOARD_INFO ReadErrInfo);
+        public static extern ECANStatus ReadBoardInfo(UInt32 DeviceType, UInt32 DeviceInd, out BOARD_INFO BoardInfo);
 #pragma warning restore RCS1123 // Add parentheses when necessary.
 
         /// <summary>
